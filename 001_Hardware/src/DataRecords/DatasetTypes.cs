@@ -10,7 +10,8 @@ namespace DataRecords
 	{
         DbFiles = 0,
         DbMasterProbe = 1,
-        DbLocalProbe = 2
+        DbLocalProbe = 2,
+        Thickness = DbFiles
 	}
 
 }

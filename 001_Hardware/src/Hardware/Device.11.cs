@@ -9,10 +9,7 @@ using OpenNETCF.Desktop.Communication;
 
 
 using MellaRa;
-using PanLibrary;
 using ObtaLio;
-using PanDgs;
-using PanPointers;
 using LormeFen;
 using System.Management;
 using Microsoft.Win32;

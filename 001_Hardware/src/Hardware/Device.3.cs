@@ -5,7 +5,6 @@ using System.Text.RegularExpressions;
 using System.Management;
 using System.Xml;
 using System.IO;
-using Primeworks.Runtime.Logging;
 
 /// <summary>
 ///   Main device in the Epoch Software System.

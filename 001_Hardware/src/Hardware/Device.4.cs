@@ -29,7 +29,7 @@ namespace Hardware
 			{
 				// EPOCH 4
 				case MellaRa.DeviceType.device_epoch4: 
-					m_eCommType = Hardware.MellaRa.DeviceCommType.RS232;
+					m_eCommType = MellaRa.DeviceCommType.RS232;
 					m_DefaultBaudRate = 38400;
 					deviceCommPointer = new SerialComm(strComm);
 					deviceCommPointer.CmdTerminator = strTerm;
@@ -42,7 +42,7 @@ namespace Hardware
 					break; 
 				// EPOCH 350
 				case MellaRa.DeviceType.device_epoch4b: 
-					m_eCommType = Hardware.MellaRa.DeviceCommType.RS232;
+					m_eCommType = MellaRa.DeviceCommType.RS232;
 					m_DefaultBaudRate = 38400;
 					deviceCommPointer = new SerialComm(strComm);
 					deviceCommPointer.CmdTerminator = strTerm;
@@ -63,7 +63,7 @@ namespace Hardware
 					break;
 				// EPOCH XT
 				case MellaRa.DeviceType.device_epochxt: 
-					m_eCommType = Hardware.MellaRa.DeviceCommType.ASYNC;
+					m_eCommType = MellaRa.DeviceCommType.ASYNC;
 					deviceCommPointer = new ActiveSyncComm(eDeviceType);
 					deviceCommPointer.ProductID = 115;
 					deviceCommPointer.CmdTerminator = strTerm;
@@ -83,7 +83,7 @@ namespace Hardware
 				case MellaRa.DeviceType.device_epoch1000:	
 				case MellaRa.DeviceType.device_epochAFD_PA:	
 				case MellaRa.DeviceType.device_epoch1000i:	
-					m_eCommType = Hardware.MellaRa.DeviceCommType.ASYNC;
+					m_eCommType = MellaRa.DeviceCommType.ASYNC;
 					deviceCommPointer = new ActiveSyncComm(eDeviceType);
 					deviceCommPointer.ProductID = 128;
 					deviceCommPointer.CmdTerminator = strTerm;
@@ -99,7 +99,7 @@ namespace Hardware
 
 					// EPOCH LTC RS232
 				case MellaRa.DeviceType.device_epochltcolor: 
-					m_eCommType = Hardware.MellaRa.DeviceCommType.RS232;
+					m_eCommType = MellaRa.DeviceCommType.RS232;
 					m_DefaultBaudRate = 19200;
 					deviceCommPointer = new SerialComm(strComm);
 					// Overwriting strTerm only changes the local copy. The caller's terminator is
@@ -115,7 +115,7 @@ namespace Hardware
 					break; 
 				// EPOCH 600 RS232
 				case MellaRa.DeviceType.device_epoch600: 
-					m_eCommType = Hardware.MellaRa.DeviceCommType.RS232;
+					m_eCommType = MellaRa.DeviceCommType.RS232;
 					m_DefaultBaudRate = 19200;
 					deviceCommPointer = new SerialComm(strComm);
 					strTerm = "\r\n";
@@ -128,7 +128,7 @@ namespace Hardware
 					break; 
 				// EPOCH 650 RS232
 				case MellaRa.DeviceType.device_epoch650: 
-					m_eCommType = Hardware.MellaRa.DeviceCommType.RS232;
+					m_eCommType = MellaRa.DeviceCommType.RS232;
 					m_DefaultBaudRate = 19200;
 					deviceCommPointer = new SerialComm(strComm);
 					strTerm = "\r\n";
@@ -139,7 +139,7 @@ namespace Hardware
 					break; 
 					// EPOCH 6LT RS232
 				case MellaRa.DeviceType.device_epoch6lt: 
-					m_eCommType = Hardware.MellaRa.DeviceCommType.RS232;
+					m_eCommType = MellaRa.DeviceCommType.RS232;
 					m_DefaultBaudRate = 19200;
 					deviceCommPointer = new SerialComm(strComm);
 					strTerm = "\r\n";
@@ -152,7 +152,7 @@ namespace Hardware
 				// 36DLP
 				case MellaRa.DeviceType.device_36dlp:
 				case MellaRa.DeviceType.device_37dlp:
-					m_eCommType = Hardware.MellaRa.DeviceCommType.RS232;
+					m_eCommType = MellaRa.DeviceCommType.RS232;
 					m_DefaultBaudRate = 19200;
 					// An empty profile string selects the plain constructor. Any other value is
 					// passed to SerialComm as a profile.
@@ -173,7 +173,7 @@ namespace Hardware
 					break;
 				case MellaRa.DeviceType.device_35dl_rs232: 
 				case MellaRa.DeviceType.device_35dlhp_rs232: 
-					m_eCommType = Hardware.MellaRa.DeviceCommType.RS232;
+					m_eCommType = MellaRa.DeviceCommType.RS232;
 					m_DefaultBaudRate = 19200;
 					deviceCommPointer = new SerialComm(strComm	);
 					strTerm = "\r\n";
@@ -191,7 +191,7 @@ namespace Hardware
 					ConfigureDeviceCapability_45MG_USB(eDeviceType, strComm, strTerm, strProfile);
 					break;
 				case MellaRa.DeviceType.device_38dlp_rs232: 
-					m_eCommType = Hardware.MellaRa.DeviceCommType.RS232;
+					m_eCommType = MellaRa.DeviceCommType.RS232;
 					m_DefaultBaudRate = 19200;
 					deviceCommPointer = new SerialComm(strComm	);
 					strTerm = "\r\n";
@@ -205,7 +205,7 @@ namespace Hardware
 				case MellaRa.DeviceType.device_25p:
 				case MellaRa.DeviceType.device_25hpdlp:
 				case MellaRa.DeviceType.device_25mmdlp:
-					m_eCommType = Hardware.MellaRa.DeviceCommType.RS232;
+					m_eCommType = MellaRa.DeviceCommType.RS232;
 					m_DefaultBaudRate = 19200;
 					deviceCommPointer = new SerialComm(strComm);
 					strTerm = "\r\n";
@@ -219,7 +219,7 @@ namespace Hardware
 					break; 
 				case MellaRa.DeviceType.device_25dlp:
 				case MellaRa.DeviceType.device_25mxdlp:
-					m_eCommType = Hardware.MellaRa.DeviceCommType.RS232;
+					m_eCommType = MellaRa.DeviceCommType.RS232;
 					m_DefaultBaudRate = 19200;
 					deviceCommPointer = new SerialComm(strComm);
 					strTerm = "\r\n";
@@ -232,7 +232,7 @@ namespace Hardware
 					break; 
 				// 8500 DLP RS232
 				case MellaRa.DeviceType.device_8500:
-					m_eCommType = Hardware.MellaRa.DeviceCommType.RS232;
+					m_eCommType = MellaRa.DeviceCommType.RS232;
 					m_DefaultBaudRate = 19200;
 					deviceCommPointer = new SerialComm(strComm);
 					strTerm = "\r\n";
@@ -248,7 +248,7 @@ namespace Hardware
 				case MellaRa.DeviceType.device_25dlrr:
 				case MellaRa.DeviceType.device_26xtdl:
 				case MellaRa.DeviceType.device_26dlplus:
-					m_eCommType = Hardware.MellaRa.DeviceCommType.RS232;
+					m_eCommType = MellaRa.DeviceCommType.RS232;
 					m_DefaultBaudRate = 9600;
 					deviceCommPointer = new SerialComm(strComm);
 					// These models send commands with no terminator at all. They have no file
@@ -261,7 +261,7 @@ namespace Hardware
 					
 // 8000 RS232
 				case MellaRa.DeviceType.device_8000:
-					m_eCommType = Hardware.MellaRa.DeviceCommType.RS232;
+					m_eCommType = MellaRa.DeviceCommType.RS232;
 					// The slowest link in the table, at 1200 baud, and again with no terminator.
 					m_DefaultBaudRate = 1200;
 					deviceCommPointer = new SerialComm(strComm);
@@ -271,7 +271,7 @@ namespace Hardware
 					m_bFileDirectory = false;
 					break; 
 				default: 
-					m_eCommType = Hardware.MellaRa.DeviceCommType.UNKNOWN;
+					m_eCommType = MellaRa.DeviceCommType.UNKNOWN;
 					m_error = DeviceErrorFlag.ERROR_UNSPORTED;
 					bRet = false;
 					break; 
@@ -335,7 +335,7 @@ namespace Hardware
 				IDictionaryEnumerator ide = m_hashtableDeviceCapability.GetEnumerator();
 				while( ide.MoveNext() == true )
 				{
-					Hardware.MellaRa.DeviceTools tool = (Hardware.MellaRa.DeviceTools) ide.Value;
+					MellaRa.DeviceTools tool = (MellaRa.DeviceTools) ide.Value;
 					if ( tool == dtTool )
 					{
 						strRet = ide.Key.ToString();

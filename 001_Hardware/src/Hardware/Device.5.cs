@@ -8,12 +8,9 @@ using System.Threading;
 using LormeFen;
 using Microsoft.Win32;
 using Primeworks.DesktopSqlCe;
-using PanClasses2000;
-using OpenNETCF.Net.NetworkInformation;
 using Hardware;
 using CEAdapter;
 
-using OpenNETCF.IO.Ports;
 using ObtaLio;
 
 using System.Runtime.ConstrainedExecution;

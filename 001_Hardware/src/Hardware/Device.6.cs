@@ -8,14 +8,10 @@ using System.Management;
 using System.Security.Permissions;
 using System.IO;
 
-using OpenNETCF.IO.Serial;
-using OpenNETCF.Net;
-using OpenNETCF.Net.Ftp;
 
 using LormeFen;
 using OpenNETCF.Desktop.Communication;
 using System.IO.Ports;
-using Primeworks.Database;
 using System.Data;
 
 namespace Hardware

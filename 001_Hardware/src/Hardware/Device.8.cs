@@ -9,7 +9,6 @@ namespace Hardware
 	using System.Resources;
 
 #if PAN_NX
-	using Panthem01;
 	using PasswordDatabase;
 #endif
 	using MellaRa;

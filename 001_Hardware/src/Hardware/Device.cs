@@ -1252,5 +1252,85 @@ namespace Hardware
         #endregion
 
 
+    
+        #region Device_Interface members
+
+        public System.Collections.Specialized.NameValueCollection DeviceSetupValues()
+        {
+            System.Collections.Specialized.NameValueCollection values = new System.Collections.Specialized.NameValueCollection();
+            values["Port"] = deviceCommPointer.PortName;
+            values["Settings"] = deviceCommPointer.PortSettings;
+            values["Handshake"] = deviceCommPointer.HandShakeType;
+            return values;
+        }
+
+        public int Connect(bool use433)
+        {
+            return (OpenDevice() && InitDevice()) ? 1 : 0;
+        }
+
+        public int Connect(bool use433, string strInComPort, int nInBuadRate, MellaRa.ACC_TYPE eInAccType)
+        {
+            return DeviceConnect(strInComPort, nInBuadRate) ? 1 : 0;
+        }
+
+        public bool DeviceConnect(string strComPort, int nBaudRate)
+        {
+            Initialize(m_deviceType, strComPort, nBaudRate, MellaRa.ACC_TYPE.UNKNOWN, deviceCommPointer.TimeOut, false);
+            return Connect(false) == 1;
+        }
+
+        public void Disconnect()
+        {
+            CloseDevice();
+        }
+
+        public void Initialize(MellaRa.DeviceType eDeviceType, string aComPort, int nBaudRate, MellaRa.ACC_TYPE eAccType, int nTimeOut, bool bControl)
+        {
+            m_strDeviceComm = aComPort;
+            m_hashtableDeviceCapability = new Hashtable();
+            if (deviceCommPointer != null)
+                deviceCommPointer.Quit();
+            if (ConfigureDeviceCapability(eDeviceType, aComPort, "\r\n"))
+            {
+                deviceCommPointer.TimeOut = nTimeOut;
+                deviceCommPointer.ConfigBaudRate(nBaudRate);
+            }
+        }
+
+        public void Initialize(MellaRa.DeviceType eDeviceType, string aComPort, int nBaudRate, MellaRa.ACC_TYPE eAccType, int nTimeOut, bool bControl, MellaRa.DeviceCommType oCommType)
+        {
+            Initialize(eDeviceType, oCommType == MellaRa.DeviceCommType.RS232 ? aComPort : oCommType.ToString(), nBaudRate, eAccType, nTimeOut, bControl);
+        }
+
+        bool Device_Interface.IsConnected()
+        {
+            return IsConnected;
+        }
+
+        public bool SendRequest(string szRequest)
+        {
+            return deviceCommPointer.SendRequest(szRequest);
+        }
+
+        public bool SendRequest(string szRequest, out PasswordDatabase.AccessLevel pAccess)
+        {
+            pAccess = default(PasswordDatabase.AccessLevel);
+            return SendRequest(szRequest);
+        }
+
+        public string SendRS232Request(string szRequest)
+        {
+            string strData = "";
+            SendRS232Command(szRequest, ref strData);
+            return strData;
+        }
+
+        public bool SendMacro(int a, int i)
+        {
+            return SendSoftKey(a.ToString(), i);
+        }
+
+        #endregion
     }
 }

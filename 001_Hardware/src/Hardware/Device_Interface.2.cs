@@ -4,7 +4,7 @@ namespace Hardware
     /// <summary>
     ///  Device_Interface Interface
     /// </summary>
-    public interface Device_Interface
+    public partial interface Device_Interface
     {
         /// <summary>
         /// Reconfigures the pc serial port and establishes a comm session with the device

@@ -13,7 +13,7 @@ namespace Hardware
 	/// Contract for an instrument link; implementations send text commands and collect replies
 	/// until an end marker, so callers should check IsConnected before reading.
 	/// </summary>
-	public interface Device_Interface
+	public partial interface Device_Interface
 	{
 		NameValueCollection DeviceSetupValues();
 
@@ -26,18 +26,10 @@ namespace Hardware
 		bool IsConnected();
 
 
-		/// <summary>
-		/// Read the device file directory.
-		/// </summary>
-		/// <returns></returns>
-		string[] ReadDeviceDirectory();
-
 		void Initialize(MellaRa.DeviceType eDeviceType, string aComPort, int nBaudRate, MellaRa.ACC_TYPE eAccType, int nTimeOut, bool bControl);
 		void Initialize(MellaRa.DeviceType eDeviceType, string aComPort, int nBaudRate, MellaRa.ACC_TYPE eAccType, int nTimeOut, bool bControl, MellaRa.DeviceCommType oCommType);
 
 		bool DeviceConnect(string strComPort, int nBaudRate);
-
-		void ClearPort();	//clear out the port of anything in the buffer
 
 		Hashtable ReadSplashScreen();
 		Hashtable ReadDGSProbeLibrary();

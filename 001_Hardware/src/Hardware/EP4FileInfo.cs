@@ -135,4 +135,11 @@ namespace Hardware
             set { m_Index = value; }
         }
     }
+
+    /// <summary>
+    /// Event data of EP4FileInfoEventHandler.
+    /// </summary>
+    public class EP4FileInfoEventArgs : EventArgs
+    {
+    }
 }

@@ -13,6 +13,14 @@ namespace MellaRa
     }
 
     /// <summary>
+    /// Access type handed to Device_Interface.Connect and Initialize.
+    /// </summary>
+    public enum ACC_TYPE
+    {
+        UNKNOWN
+    }
+
+    /// <summary>
     /// These are decimal product ids, with hex forms noted beside some, e.g. 100 = 0x64.
     /// </summary>
     public enum DeviceID

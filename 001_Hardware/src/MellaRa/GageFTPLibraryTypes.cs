@@ -5,6 +5,7 @@ namespace MellaRa
     /// </summary>
     public enum DeviceType
     {
+        device_none = -1,
         device_unknown = 0,
         device_epoch4 = 0x70202,
         device_epoch4plus = 0x70203,
@@ -18,12 +19,16 @@ namespace MellaRa
         device_epoch600 = 0x7020B,
         device_epoch650 = 0x7020C,
         device_epoch6lt = 0x7020D,
+        device_host640 = 0x7020E,
+        device_host1280 = 0x7020F,
+        device_host3280 = 0x70210,
         device_36dlp = 0x80201,
         device_37dlp = 0x80202,
         device_mg2 = 0x80203,
         device_38dlp = 0x80204,
         device_45mg = 0x80205,
         device_27mg = 0x80206,
+        device_28dlplus = 0x80207,
         device_35 = 0x80301,
         device_35dl = 0x80302,
         device_35dlhp = 0x80303,
@@ -37,6 +42,7 @@ namespace MellaRa
         device_35dl_rs232 = 0x89302,
         device_35dlhp_rs232 = 0x89303,
         device_38dlp_rs232 = 0x89304,
+        device_45mg_rs232 = 0x89305,
         device_25dl = 0x8FFF1,
         device_25dlhp = 0x8FFF2,
         device_25dlrr = 0x8FFF3,
@@ -89,6 +95,7 @@ namespace MellaRa
         NORDARO = 1,
         MINEREN = 2,
         QUAREREN = 3,
+        NW_RAIL = 2,
         NORDARO_EXAMINATION = 101
     }
 

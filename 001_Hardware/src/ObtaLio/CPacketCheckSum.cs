@@ -5,6 +5,7 @@ namespace ObtaLio
 		public static int PACKET_SIZE=40;
 		public static char STX=(char)2;
 		public static char ETX=(char)3;
+		public const long LOW_13_BIT=0x1FFF;
 
 		/// <summary>
 		/// Plain sum of the first PACKET_SIZE characters; anything past them is ignored, and a

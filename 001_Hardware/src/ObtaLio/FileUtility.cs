@@ -39,9 +39,7 @@ namespace ObtaLio
 		}
 		public static string GetCommonApplicationDataFile()
 		{
-			string strFile= GetCommonApplicationDataFolder();
-			strFile+="\\";
-			strFile+=Path.GetFileName(System.Reflection.Assembly.GetEntryAssembly().Location);
+			string strFile= Path.Combine(GetCommonApplicationDataFolder(), Path.GetFileName(System.Reflection.Assembly.GetEntryAssembly().Location));
 			strFile+=".xml";
 			// Grants the rights to the World SID; the "Users" argument is not used by
 			// AddFileSecurity.
@@ -81,9 +79,7 @@ namespace ObtaLio
 				// Only the file name is kept, so any folder in the argument is ignored and the
 				// file is always under the shared folder.
 				strFileName=Path.GetFileName(strFileName);
-				string strFolder=FileUtility.GetCommonApplicationDataFolder();
-				strFolder+="\\";
-				strFolder+=strFileName;
+				string strFolder=Path.Combine(FileUtility.GetCommonApplicationDataFolder(), strFileName);
 				if(File.Exists(strFolder))
 					File.Delete(strFolder);
 			}
@@ -94,9 +90,7 @@ namespace ObtaLio
 			if(strFileName.Trim()!="")
 			{
 				strFileName=Path.GetFileName(strFileName);
-				string strFolder=FileUtility.GetCommonApplicationDataFolder();
-				strFolder+="\\";
-				strFolder+=strFileName;
+				string strFolder=Path.Combine(FileUtility.GetCommonApplicationDataFolder(), strFileName);
 				sw=new StreamWriter(strFolder,bAppend);
 			}
 			return sw;
@@ -124,8 +118,8 @@ namespace ObtaLio
 		public static void  FileCopy (string strSourceName, string strDestinationName, Boolean bOverwrite)
 		{
             // Both names are reduced to file names inside the shared folder.
-            strSourceName = FileUtility.GetCommonApplicationDataFolder() + "\\" + Path.GetFileName(strSourceName);
-			strDestinationName=FileUtility.GetCommonApplicationDataFolder()+"\\"+Path.GetFileName(strDestinationName);
+            strSourceName = Path.Combine(FileUtility.GetCommonApplicationDataFolder(), Path.GetFileName(strSourceName));
+			strDestinationName=Path.Combine(FileUtility.GetCommonApplicationDataFolder(), Path.GetFileName(strDestinationName));
 			File.Copy(strSourceName,strDestinationName,bOverwrite);
 		}
 		public static string GetCommonApplicationDataFolder()
@@ -133,7 +127,7 @@ namespace ObtaLio
 			string strFolder= System.Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
 			// A folder named after the entry executable, created on first use; GetEntryAssembly is
 			// null when there is no managed entry assembly.
-			strFolder=strFolder+"\\"+Path.GetFileNameWithoutExtension(System.Reflection.Assembly.GetEntryAssembly().Location);
+			strFolder=Path.Combine(strFolder, Path.GetFileNameWithoutExtension(System.Reflection.Assembly.GetEntryAssembly().Location));
 			if(!Directory.Exists(strFolder))
 				Directory.CreateDirectory(strFolder);
 
@@ -142,7 +136,7 @@ namespace ObtaLio
         public static void SetCommonApplicationFolderFileAttributes(string strFile, FileAttributes eAttributes)
         {
             string strFolder = FileUtility.GetCommonApplicationDataFolder();
-            string strPath = strFolder + "\\" + strFile;
+            string strPath = Path.Combine(strFolder, strFile);
             if (File.Exists(strPath))
             {
                 File.SetAttributes(strPath,eAttributes);
@@ -152,7 +146,7 @@ namespace ObtaLio
         {
             string strFolder = FileUtility.GetCommonApplicationDataFolder();
             // Example: a device named "device_X" gives "X.tmp" in the shared folder.
-            string strDb = strFolder + @"\" + eDevice.ToString().Replace("device_", "") + ".tmp";
+            string strDb = Path.Combine(strFolder, eDevice.ToString().Replace("device_", "") + ".tmp");
             return strDb;
         }
 	}//End of FileUtility

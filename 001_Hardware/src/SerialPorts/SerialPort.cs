@@ -253,3 +253,202 @@ namespace SerialPorts
     }
 
 }
+
+namespace SerialPorts
+{
+    using System.IO;
+    using System.Xml.Serialization;
+
+    /// <summary>
+    /// Port settings, kept in an XML file. Save("") writes to the file the port was given.
+    /// </summary>
+    public class PortSettings
+    {
+        public string PortName = "COM1:";
+        public LineSpeed BaudRate = LineSpeed.Baud_9600;
+        public Parity Parity = Parity.None;
+        public ByteSize DataBits = ByteSize.Eight;
+        public StopBits StopBits = StopBits.One;
+        public Handshake FlowCtrl = Handshake.None;
+        public bool ReceiveMode = false;
+        public PinState DtrControl = PinState.Enable;
+        public PinState RtsControl = PinState.Enable;
+        [XmlIgnore]
+        public string FileName = "";
+
+        /// <summary>
+        /// Sets the DTR and RTS lines from FlowCtrl: the pair it names hands over to the
+        /// handshake, the other stays raised.
+        /// </summary>
+        public void SetFlowControl()
+        {
+            DtrControl = (FlowCtrl == Handshake.DsrDtr) ? PinState.Handshake : PinState.Enable;
+            RtsControl = (FlowCtrl == Handshake.CtsRts) ? PinState.Handshake : PinState.Enable;
+        }
+
+        public void Save(string strFile)
+        {
+            if (strFile == "") strFile = FileName;
+            if (strFile == null || strFile == "") return;
+            using (StreamWriter sw = new StreamWriter(strFile))
+                new XmlSerializer(typeof(PortSettings)).Serialize(sw, this);
+        }
+
+        /// <summary>
+        /// Settings read from the file, or the defaults when there is none.
+        /// </summary>
+        public static PortSettings Load(string strFile)
+        {
+            PortSettings cnfg = new PortSettings();
+            if (strFile != "" && File.Exists(strFile))
+            {
+                using (StreamReader sr = new StreamReader(strFile))
+                    cnfg = (PortSettings)new XmlSerializer(typeof(PortSettings)).Deserialize(sr);
+            }
+            cnfg.FileName = strFile;
+            return cnfg;
+        }
+    }
+
+    /// <summary>
+    /// A serial port "COMn:" on System.IO.Ports. Reads poll: Recv returns what has arrived and
+    /// raises no event for it. Faults are kept in Fault and reported through the Error sink.
+    /// </summary>
+    public class SerialPort
+    {
+        private System.IO.Ports.SerialPort m_port;
+        private WithEvents m_func;
+        private string m_strFault = "";
+
+        public PortSettings Cnfg;
+
+        public SerialPort(WithEvents func, string strPortName) : this(func, strPortName, "")
+        {
+        }
+
+        /// <summary>
+        /// strProfile names the settings file; neither constructor opens the port.
+        /// </summary>
+        public SerialPort(WithEvents func, string strPortName, string strProfile)
+        {
+            m_func = func;
+            Cnfg = PortSettings.Load(strProfile);
+            Cnfg.PortName = strPortName;
+        }
+
+        public string ConfigFileName
+        {
+            get { return Cnfg.FileName; }
+            set { Cnfg.FileName = value; }
+        }
+
+        public string Fault
+        {
+            get { return m_strFault; }
+        }
+
+        public bool IsOpen
+        {
+            get { return m_port != null && m_port.IsOpen; }
+        }
+
+        private void OnFault(string strFault)
+        {
+            m_strFault = strFault;
+            if (m_func.Error != null) m_func.Error(strFault);
+        }
+
+        /// <summary>
+        /// True when the port "COMn:" exists on this machine.
+        /// </summary>
+        public bool Available(string strPortName)
+        {
+            string strName = strPortName.TrimEnd(':');
+            return Array.IndexOf(System.IO.Ports.SerialPort.GetPortNames(), strName) > -1 || File.Exists(strName);
+        }
+
+        /// <summary>
+        /// Opens COMn with the current settings.
+        /// </summary>
+        public bool Open(int n)
+        {
+            try
+            {
+                System.IO.Ports.SerialPort port = new System.IO.Ports.SerialPort("COM" + n, (int)Cnfg.BaudRate);
+                port.Parity = (System.IO.Ports.Parity)Cnfg.Parity;
+                port.DataBits = (int)Cnfg.DataBits;
+                port.StopBits = Cnfg.StopBits == StopBits.Two ? System.IO.Ports.StopBits.Two
+                    : Cnfg.StopBits == StopBits.OneFive ? System.IO.Ports.StopBits.OnePointFive : System.IO.Ports.StopBits.One;
+                port.Handshake = Cnfg.FlowCtrl == Handshake.CtsRts ? System.IO.Ports.Handshake.RequestToSend
+                    : Cnfg.FlowCtrl == Handshake.XonXoff ? System.IO.Ports.Handshake.XOnXOff : System.IO.Ports.Handshake.None;
+                // The framework has no DSR/DTR flow control: DTR is raised instead.
+                port.DtrEnable = Cnfg.DtrControl != PinState.Disable;
+                port.RtsEnable = Cnfg.FlowCtrl != Handshake.CtsRts && Cnfg.RtsControl != PinState.Disable;
+                port.Open();
+                m_port = port;
+                m_strFault = "";
+                return true;
+            }
+            catch (Exception e)
+            {
+                OnFault("ERROR - Cannot open COM" + n + ": " + e.Message);
+                return false;
+            }
+        }
+
+        public void Close()
+        {
+            if (m_port != null)
+            {
+                m_port.Close();
+                m_port = null;
+            }
+        }
+
+        public uint Send(byte[] b, int nSize)
+        {
+            try
+            {
+                m_port.Write(b, 0, nSize);
+                return (uint)nSize;
+            }
+            catch (Exception e)
+            {
+                OnFault("ERROR - Cannot send: " + e.Message);
+                return 0;
+            }
+        }
+
+        /// <summary>
+        /// Takes what has arrived; b is exactly as long as that, and empty when nothing has.
+        /// </summary>
+        public uint Recv(out byte[] b)
+        {
+            return RecvByCount(out b, uint.MaxValue);
+        }
+
+        /// <summary>
+        /// Takes at most nCount of the bytes that have arrived.
+        /// </summary>
+        public uint RecvByCount(out byte[] b, uint nCount)
+        {
+            b = new byte[0];
+            try
+            {
+                if (m_port == null) return 0;
+                int n = (int)Math.Min((long)m_port.BytesToRead, nCount);
+                if (n > 0)
+                {
+                    b = new byte[n];
+                    n = m_port.Read(b, 0, n);
+                    Array.Resize(ref b, n);
+                }
+            }
+            catch (Exception e)
+            {
+                OnFault("ERROR - Cannot receive: " + e.Message);
+            }
+            return (uint)b.Length;
+        }
+    }
+}

@@ -675,7 +675,7 @@ namespace LormeFen
                         using (sw)
                         {
                             sw.AutoFlush = true;
-                            using (Ionic.Zip.ZipFile zip = Ionic.Zip.ZipFile.Read(strZipFile, sw))
+                            using (Ionic.Zip.ZipFile zip = Ionic.Zip.ZipFile.Read(strZipFile, new Ionic.Zip.ReadOptions { StatusMessageWriter = sw }))
                             {
                                 string strBase = Path.GetFullPath(strPCFile);
                                 // The trailing separator keeps a sibling from matching. With base

@@ -6,7 +6,6 @@ using System.Text;
 using System.Net;
 using System.Net.Sockets;
 
-using pcommon;
 
 namespace LormeFen
 {
@@ -15,7 +14,7 @@ namespace LormeFen
     /// </summary>
     public class Server
     {
-        public event LormeFen.Server.NotifyEventHandler Notify;
+        public event Server.NotifyEventHandler Notify;
 
         public delegate void NotifyEventHandler(NotifyCommand command, object data);
         
@@ -52,8 +51,8 @@ namespace LormeFen
 
         public static bool OldGage
         {
-            get { return LormeFen.Server.m_bOldGage; }
-            set { LormeFen.Server.m_bOldGage = value; }
+            get { return Server.m_bOldGage; }
+            set { Server.m_bOldGage = value; }
         }
 
         public static string Terminator
@@ -65,10 +64,10 @@ namespace LormeFen
         {
             get
             {
-                if (LormeFen.Server.m_bOldGage)
-                    return Encoding.ASCII.GetBytes(LormeFen.Server.Terminator);
+                if (Server.m_bOldGage)
+                    return Encoding.ASCII.GetBytes(Server.Terminator);
                 else
-                    return Encoding.UTF8.GetBytes(LormeFen.Server.Terminator);
+                    return Encoding.UTF8.GetBytes(Server.Terminator);
             }
         }
 
@@ -269,7 +268,7 @@ namespace LormeFen
         {
             if (this.ShuttingDown || this.handler == null)
                 return false;
-            byte[] buffer = LormeFen.Server.OldGage ? Encoding.ASCII.GetBytes(data) : Encoding.UTF8.GetBytes(data);
+            byte[] buffer = Server.OldGage ? Encoding.ASCII.GetBytes(data) : Encoding.UTF8.GetBytes(data);
             if (buffer.Length > 0)
                 this.handler.BeginSend(buffer, 0, buffer.Length, SocketFlags.None, new AsyncCallback(this.SendCallback), (object)this.handler);
             return true;

@@ -7,7 +7,6 @@ namespace CEAdapter.Properties {
 	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "9.0.0.0")]
 	[global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
 	[global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-	[global::System.Configuration.ApplicationScopedSettingAttribute()]
 	internal sealed partial class Settings : global::System.Configuration.ApplicationSettingsBase {
 		private void SettingChangingEventHandler(object sender, global::System.Configuration.SettingChangingEventArgs e) {
 		}
