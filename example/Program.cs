@@ -29,7 +29,7 @@ class Program
 			Console.WriteLine("No " + strName + " answered on " + strComm + ".");
 			return 1;
 		}
-		Console.WriteLine("Version: " + device.ReadDeviceVersion());
+		Console.WriteLine("Version: " + device.GageVersion);
 		foreach (string strFile in device.ReadDeviceDirectory() ?? new string[0])
 			Console.WriteLine("File: " + strFile);
 		manager.CloseDevices();

@@ -567,8 +567,8 @@ namespace Hardware
             // The m_strEndRec = the rx cmd term.  Read till cmd term is read or TIMEOUT.
             this.m_iDelay = iDelay;
             System.Threading.Thread readBufferThread = new System.Threading.Thread(new System.Threading.ThreadStart(this.ReadBuffer));
-            readBufferThread.Start();
             this.eventReadBuf.Reset();
+            readBufferThread.Start();
             if (this.eventReadBuf.WaitOne())
             {
                 readBufferThread.Abort();
@@ -600,8 +600,8 @@ namespace Hardware
 
                 // Updates m_strRxString
                 System.Threading.Thread readBufferThread = new System.Threading.Thread(new System.Threading.ThreadStart(this.ReadBuffer));
-                readBufferThread.Start();
                 this.eventReadBuf.Reset();
+                readBufferThread.Start();
                 if (this.eventReadBuf.WaitOne())
                 {
                     readBufferThread.Abort();
@@ -708,6 +708,16 @@ namespace Hardware
         {
             get { return Port.Cnfg.ReceiveMode; }
             set { Port.Cnfg.ReceiveMode = value; }
+        }
+
+        /// <summary>
+        /// Keeps m_RxByteData, which RxByteBuffer returns, equal to the bytes received so far.
+        /// </summary>
+        protected override void RxByteDataUpdate(ref byte[] b)
+        {
+            base.RxByteDataUpdate(ref b);
+            m_RxByteData = new byte[m_lBufferLength];
+            Array.Copy(m_byteRxBuffer, m_RxByteData, m_lBufferLength);
         }
 
         internal void OnError(string fault)

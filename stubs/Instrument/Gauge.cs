@@ -1,0 +1,292 @@
+// Part of the instrument stand-in (stubs/Instrument): the thickness gauge personalities and the
+// text protocol they answer. State is real: the files are those in the store folder, setups in
+// its Setups subfolder; what is uploaded is stored, what is deleted is gone.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+
+namespace Instrument
+{
+	class Gauge
+	{
+		public const string STX = "\x02", ETX = "\x03", CRLF = "\r\n", OK = "OK\r\n";
+		const int ScreenSize = 76800;
+		const int RecordCapacity = 20000, FileCapacity = 100;
+
+		protected readonly string m_store;
+		protected string m_model, m_version = "3.21", m_monitor = "1.05";
+		protected string[] m_transducers = { "D790", "D791", "D797", "D798" };
+		string m_inactive = "OFF";
+		bool m_single;
+		string m_upload;
+		List<string> m_lines;
+
+		// Set while the gauge reads raw frames instead of text; returns the bytes it used.
+		public Func<byte[], Link, int> Binary;
+
+		protected Gauge(string store, string model)
+		{
+			m_store = store;
+			m_model = model;
+			Directory.CreateDirectory(SetupFolder);
+		}
+
+		public static Gauge Create(string model, string store)
+		{
+			switch (model)
+			{
+				case "37DLP": return new Gauge(store, "37DL PLUS");
+			}
+			throw new ArgumentException("unknown model " + model);
+		}
+
+		string SetupFolder
+		{
+			get { return Path.Combine(m_store, "Setups"); }
+		}
+
+		public bool Uploading
+		{
+			get { return m_upload != null; }
+		}
+
+		public virtual bool IsBareCommand(string text)
+		{
+			return text.EndsWith("WRITE=") || text.EndsWith("CREATE=") || (m_single && (text == "T" || text == "+"));
+		}
+
+		public static string Record(string text)
+		{
+			return text.PadRight(40) + CRLF;
+		}
+
+		/// <summary>
+		/// The block check the instruments use: the sum of the first 40 characters of each record,
+		/// kept to its low 13 bits.
+		/// </summary>
+		public static long Checksum(IEnumerable<string> records)
+		{
+			long sum = 0;
+			foreach (string record in records)
+				foreach (char c in record.PadRight(40).Substring(0, 40))
+					sum += c;
+			return sum & 0x1FFF;
+		}
+
+		/// <summary>
+		/// A block: STX, a SOB record, the records, an EOB record with their checksum, ETX.
+		/// </summary>
+		public static string Block(string name, IEnumerable<string> records)
+		{
+			List<string> all = new List<string> { ("SOB" + name).PadRight(40) };
+			all.AddRange(records.Select(r => r.PadRight(40)));
+			StringBuilder sb = new StringBuilder(STX + CRLF);
+			foreach (string record in all)
+				sb.Append(record + CRLF);
+			sb.Append(Record("EOB" + Checksum(all).ToString("0000")));
+			return sb.Append(ETX + CRLF).ToString();
+		}
+
+		/// <summary>
+		/// "" when every SOB..EOB block's checksum holds, else the first bad EOB record.
+		/// </summary>
+		public static string BadChecksum(IList<string> records)
+		{
+			List<string> block = null;
+			foreach (string record in records)
+			{
+				if (record.StartsWith("SOB"))
+					block = new List<string>();
+				if (record.StartsWith("EOB") && block != null)
+				{
+					if (record.Substring(3).Trim() != Checksum(block).ToString("0000"))
+						return record.Trim();
+					block = null;
+				}
+				else if (block != null)
+					block.Add(record);
+			}
+			return "";
+		}
+
+		static string FileName(IEnumerable<string> records)
+		{
+			string fna = records.FirstOrDefault(r => r.StartsWith("FNA"));
+			return fna == null ? "" : fna.Substring(3).Trim().ToUpper();
+		}
+
+		string FilePath(string name)
+		{
+			return Path.Combine(m_store, name);
+		}
+
+		protected IEnumerable<string> Files()
+		{
+			return Directory.GetFiles(m_store).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal);
+		}
+
+		protected string[] ReadRecords(string name)
+		{
+			return File.ReadAllLines(FilePath(name)).Where(l => l != "").ToArray();
+		}
+
+		public virtual void Command(string command, Link link)
+		{
+			if (m_single)
+			{
+				if (command == "T")
+				{
+					byte[] screen = new byte[ScreenSize];
+					for (int i = 0; i < screen.Length; i++)
+						screen[i] = (byte)(i % 251);
+					link.Send(screen);
+				}
+				else if (command == "+")
+				{
+					m_single = false;
+					link.Send(OK);
+				}
+				return;
+			}
+			string name = command.Split('?', '=')[0];
+			string key = command.Contains("?") ? name + "?" : command.StartsWith("INACTTIME=") ? "INACTTIME=" : command;
+			switch (key)
+			{
+				case "GAGEINFO?":
+				case "TYPE":
+					link.Send(Block("GAGEINFO", new[] {
+						("GI0" + m_model.PadRight(12) + m_version.PadRight(6) + m_monitor.PadRight(6)).PadRight(38) + "E" }) + OK);
+					break;
+				case "FTPINFO?":
+					link.Send(Block("FTPINFO", FtpCapabilities().Select(c => ("FTP" + c).PadRight(35) + "01")) + OK);
+					break;
+				case "FILEDIR?":
+					link.Send(Block("DIR", Files().Select(f => "FNA" + f)) + OK);
+					break;
+				case "MEMORY?":
+					int records = Files().Sum(f => ReadRecords(f).Length);
+					link.Send((RecordCapacity - records) + " " + (FileCapacity - Files().Count()) + " " + Files().Count() + CRLF + OK);
+					break;
+				case "VER?":
+					link.Send(m_version + CRLF + OK);
+					break;
+				case "INACTTIME?":
+					link.Send(m_inactive + CRLF + OK);
+					break;
+				case "INACTTIME=":
+					m_inactive = command.Substring(command.IndexOf('=') + 1);
+					link.Send(OK);
+					break;
+				case "XDCRLIST?":
+					link.Send(Block("XDCR_LIST", m_transducers.Select(t => "XD0" + t)) + OK);
+					break;
+				case "APPSUDIR?":
+				case "APPSULIST?":
+					string[] setups = Directory.GetFiles(SetupFolder).Select(Path.GetFileName).OrderBy(n => n).ToArray();
+					link.Send(Block("APP_DIR", setups.Select((s, i) => "AS0" + (i + 1).ToString("00") + s.PadRight(16))) + OK);
+					break;
+				case "PROTO=SINGLE":
+					m_single = true;
+					link.Send(OK);
+					break;
+				case "FILEWRITE=":
+				case "FILECREATE=":
+				case "APPSUWRITE=":
+					m_upload = command;
+					m_lines = new List<string>();
+					break;
+				default:
+					link.Send("ER:UNKNOWN COMMAND" + CRLF);
+					break;
+			}
+		}
+
+		protected virtual IEnumerable<string> FtpCapabilities()
+		{
+			return new[] { "FILEDIR", "FREAD", "FWRITE", "FCREATE", "FDELETE", "GAGEINFO", "MEMORY", "VER",
+				"XDCRLIST", "APPSUDIR", "APPSULIST", "APPSUWRITE", "INACTTIME", "PROTO", "FNA", "FTY", "FDE",
+				"FIN", "FLO", "FDP", "CO1", "CO2", "RO1", "RO2", "PO1", "PO2", "ID0", "TH0" };
+		}
+
+		/// <summary>
+		/// A request framed by STX and ETX: its records are the lines between them.
+		/// </summary>
+		public virtual void Framed(string command, string body, Link link)
+		{
+			string[] records = body.Split(new[] { CRLF }, StringSplitOptions.RemoveEmptyEntries);
+			string name = FileName(records);
+			switch (command)
+			{
+				case "FILEREAD?":
+					if (name == "" || !File.Exists(FilePath(name)))
+						link.Send("ER:FILE NOT FOUND" + CRLF);
+					else
+					{
+						StringBuilder sb = new StringBuilder(STX + CRLF);
+						foreach (string record in ReadRecords(name))
+							sb.Append(Record(record));
+						link.Send(sb.Append(ETX + CRLF + OK).ToString());
+					}
+					break;
+				case "FILEDELETE":
+					if (name == "" && records.Length > 0)
+						name = records[0].Trim().ToUpper();
+					if (BadChecksum(records) != "")
+						link.Send("ER:CHECKSUM" + CRLF);
+					else if (!File.Exists(FilePath(name)))
+						link.Send("ER:FILE NOT FOUND" + CRLF);
+					else
+					{
+						File.Delete(FilePath(name));
+						link.Send(OK);
+					}
+					break;
+				default:
+					link.Send("ER:UNKNOWN COMMAND" + CRLF);
+					break;
+			}
+		}
+
+		public int UploadLines
+		{
+			get { return m_lines.Count; }
+		}
+
+		public void UploadLine(string line)
+		{
+			if (line != "" && line != STX && line != ETX)
+				m_lines.Add(line);
+		}
+
+		/// <summary>
+		/// An upload ends when its lines stop: it is checked, stored under the name in its FNA
+		/// record and answered.
+		/// </summary>
+		public void EndUpload(Link link)
+		{
+			string command = m_upload;
+			List<string> lines = m_lines;
+			m_upload = null;
+			if (lines.Count == 0)
+			{
+				link.Send("ER:NO DATA" + CRLF);
+				return;
+			}
+			string name = FileName(lines);
+			string folder = command == "APPSUWRITE=" ? SetupFolder : m_store;
+			if (name == "")
+				link.Send("ER:NO FILE NAME" + CRLF);
+			else if (BadChecksum(lines) != "")
+				link.Send("ER:CHECKSUM" + CRLF);
+			else if (command == "FILECREATE=" && File.Exists(Path.Combine(folder, name)))
+				link.Send("ER:FILE EXISTS" + CRLF);
+			else
+			{
+				File.WriteAllLines(Path.Combine(folder, name), lines);
+				link.Send(OK);
+			}
+		}
+	}
+}
