@@ -23,14 +23,17 @@ namespace Instrument
 		string m_upload;
 		List<string> m_lines;
 
-		// Set while the gauge reads raw frames instead of text; returns the bytes it used.
-		public Func<byte[], Link, int> Binary;
+		public static readonly string[] MonitorWords = { "LOAD", "READ", "DUMP", "WRIT" };
+		// The monitor's memory, by byte address (word address * 2).
+		readonly Dictionary<long, byte> m_memory = new Dictionary<long, byte>();
+		int m_screenWidth, m_screenHeight, m_screenBits;
 
 		protected Gauge(string store, string model)
 		{
 			m_store = store;
 			m_model = model;
 			Directory.CreateDirectory(SetupFolder);
+			Directory.CreateDirectory(LanguageFolder);
 		}
 
 		public static Gauge Create(string model, string store)
@@ -38,6 +41,8 @@ namespace Instrument
 			switch (model)
 			{
 				case "37DLP": return new Gauge(store, "37DL PLUS");
+				case "38DLP": return new Gauge(store, "38DLP") { m_screenWidth = 640, m_screenHeight = 480, m_screenBits = 8 };
+				case "MG2": return new Gauge(store, "MG2") { m_screenWidth = 96, m_screenHeight = 167, m_screenBits = 1 };
 			}
 			throw new ArgumentException("unknown model " + model);
 		}
@@ -45,6 +50,11 @@ namespace Instrument
 		string SetupFolder
 		{
 			get { return Path.Combine(m_store, "Setups"); }
+		}
+
+		string LanguageFolder
+		{
+			get { return Path.Combine(m_store, "Languages"); }
 		}
 
 		public bool Uploading
@@ -165,6 +175,30 @@ namespace Instrument
 				case "FILEDIR?":
 					link.Send(Block("DIR", Files().Select(f => "FNA" + f)) + OK);
 					break;
+				case "FILEDIRFULL?":
+					StringBuilder full = new StringBuilder();
+					foreach (string f in Files())
+					{
+						string[] file = ReadRecords(f);
+						full.Append("FNA" + f + CRLF);
+						foreach (string tag in new[] { "FDE", "FLO" })
+							full.Append(tag + (file.FirstOrDefault(r => r.StartsWith(tag)) ?? tag).Substring(3).Trim() + CRLF);
+					}
+					link.Send(full + OK);
+					break;
+				case "LANGUAGEFILEDIR?":
+					link.Send(Block("LANGUAGE_DIR", Directory.GetFiles(LanguageFolder).OrderBy(n => n).Select(LanguageEntry)) + OK);
+					break;
+				case "LANGUAGEFILEREAD?":
+					string language = Path.Combine(LanguageFolder, command.Substring(command.IndexOf('?') + 1).Trim().ToUpper());
+					if (File.Exists(language))
+						link.Send(string.Concat(File.ReadAllLines(language).Select(Record)) + OK);
+					else
+						link.Send("ER:FILE NOT FOUND" + CRLF);
+					break;
+				case "PRINTSCREEN=BMP":
+					link.Send(Screen());
+					break;
 				case "MEMORY?":
 					int records = Files().Sum(f => ReadRecords(f).Length);
 					link.Send((RecordCapacity - records) + " " + (FileCapacity - Files().Count()) + " " + Files().Count() + CRLF + OK);
@@ -194,6 +228,7 @@ namespace Instrument
 				case "FILEWRITE=":
 				case "FILECREATE=":
 				case "APPSUWRITE=":
+				case "LANGUAGEFILEWRITE=":
 					m_upload = command;
 					m_lines = new List<string>();
 					break;
@@ -203,10 +238,74 @@ namespace Instrument
 			}
 		}
 
+		/// <summary>
+		/// A language directory record: LFD, name (16), gauge series (6), then font (2), table
+		/// version (2) and write flag (1) from the file's LAN record.
+		/// </summary>
+		string LanguageEntry(string path)
+		{
+			string lan = File.ReadAllLines(path).FirstOrDefault(r => r.StartsWith("LAN")) ?? "LAN";
+			return "LFD" + Path.GetFileName(path).PadRight(16) + m_model.PadRight(6).Substring(0, 6) + lan.Substring(3).PadRight(5).Substring(0, 5);
+		}
+
+		/// <summary>
+		/// The screen as a BMP file: the files' names written into it as bytes, so it follows the
+		/// store.
+		/// </summary>
+		byte[] Screen()
+		{
+			int stride = (m_screenWidth * m_screenBits / 8 + 3) / 4 * 4;
+			int colours = m_screenBits == 1 ? 2 : 256;
+			int offset = 14 + 40 + colours * 4 + (m_screenBits == 8 ? 4 : 0);
+			byte[] bmp = new byte[offset + stride * m_screenHeight];
+			BinaryWriter w = new BinaryWriter(new MemoryStream(bmp));
+			w.Write((byte)'B'); w.Write((byte)'M'); w.Write(bmp.Length); w.Write(0); w.Write(offset);
+			w.Write(40); w.Write(m_screenWidth); w.Write(m_screenHeight); w.Write((short)1); w.Write((short)m_screenBits);
+			w.Write(0); w.Write(stride * m_screenHeight); w.Write(2835); w.Write(2835); w.Write(colours); w.Write(0);
+			for (int i = 0; i < colours; i++)
+				w.Write(i * 255 / (colours - 1) * 0x010101);
+			byte[] text = Encoding.ASCII.GetBytes(string.Join(" ", Files()));
+			Array.Copy(text, 0, bmp, offset, Math.Min(text.Length, bmp.Length - offset));
+			return bmp;
+		}
+
+		/// <summary>
+		/// A monitor frame: the word, a 4-byte big-endian word address, then for LOAD and WRIT the
+		/// data and for DUMP a 2-byte word count. Each is answered with a line naming its word.
+		/// </summary>
+		public void Monitor(byte[] frame, Link link)
+		{
+			string word = Encoding.ASCII.GetString(frame, 0, 4);
+			long address = ((long)frame[4] << 24 | (long)frame[5] << 16 | (long)frame[6] << 8 | frame[7]) * 2;
+			switch (word)
+			{
+				case "LOAD":
+				case "WRIT":
+					for (int i = 8; i < frame.Length; i++)
+						m_memory[address + i - 8] = frame[i];
+					link.Send(word + (frame.Length == 8 ? " END" : " OK") + CRLF);
+					break;
+				case "READ":
+				case "DUMP":
+					int words = word == "READ" ? 1 : frame.Length >= 10 ? frame[8] << 8 | frame[9] : 0;
+					StringBuilder sb = new StringBuilder(word + " " + (address / 2).ToString("X8"));
+					for (int i = 0; i < words; i++)
+					{
+						byte hi, lo;
+						m_memory.TryGetValue(address + 2 * i, out hi);
+						m_memory.TryGetValue(address + 2 * i + 1, out lo);
+						sb.Append(" " + (hi << 8 | lo).ToString("X4"));
+					}
+					link.Send(sb + CRLF);
+					break;
+			}
+		}
+
 		protected virtual IEnumerable<string> FtpCapabilities()
 		{
 			return new[] { "FILEDIR", "FREAD", "FWRITE", "FCREATE", "FDELETE", "GAGEINFO", "MEMORY", "VER",
-				"XDCRLIST", "APPSUDIR", "APPSULIST", "APPSUWRITE", "INACTTIME", "PROTO", "FNA", "FTY", "FDE",
+				"XDCRLIST", "APPSUDIR", "APPSULIST", "APPSUWRITE", "INACTTIME", "PROTO", "FILEDIRFULL",
+				"LANGUAGEFILEDIR", "LANGUAGEFILEREAD", "LANGUAGEFILEWRITE", "PRINTSCREEN", "FNA", "FTY", "FDE",
 				"FIN", "FLO", "FDP", "CO1", "CO2", "RO1", "RO2", "PO1", "PO2", "ID0", "TH0" };
 		}
 
@@ -275,7 +374,7 @@ namespace Instrument
 				return;
 			}
 			string name = FileName(lines);
-			string folder = command == "APPSUWRITE=" ? SetupFolder : m_store;
+			string folder = command == "APPSUWRITE=" ? SetupFolder : command == "LANGUAGEFILEWRITE=" ? LanguageFolder : m_store;
 			if (name == "")
 				link.Send("ER:NO FILE NAME" + CRLF);
 			else if (BadChecksum(lines) != "")

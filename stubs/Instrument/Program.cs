@@ -15,6 +15,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -74,11 +75,9 @@ namespace Instrument
 			Console.WriteLine("READY");
 			while (true)
 			{
-				using (TcpClient client = listener.AcceptTcpClient())
-				{
-					client.NoDelay = true;
-					new Link(client.GetStream()).Serve(gauge);
-				}
+				TcpClient client = listener.AcceptTcpClient();
+				client.NoDelay = true;
+				new Thread(() => { using (client) new Link(client.GetStream()).Serve(gauge); }) { IsBackground = true }.Start();
 			}
 		}
 	}
@@ -87,10 +86,11 @@ namespace Instrument
 	/// Cuts what arrives into commands: a line ended by CR LF; a framed request, from its name to
 	/// the ETX after its STX; or, for commands sent with no terminator, whatever came before a
 	/// pause. While the gauge collects an upload, lines go to it, and the upload ends at a pause.
+	/// A binary monitor frame (LOAD, READ, DUMP, WRIT and a 4-byte address) ends at a pause.
 	/// </summary>
 	class Link
 	{
-		const int BareCommandPause = 200;
+		const int BareCommandPause = 200, FramePause = 30;
 		const int UploadEndPause = 1000, UploadStartPause = 30000;
 
 		readonly Stream m_stream;
@@ -158,17 +158,14 @@ namespace Instrument
 						m_pending.Add(m_input.Dequeue());
 				}
 				double idle = (DateTime.Now - lastByte).TotalMilliseconds;
-				if (gauge.Binary != null)
+				lock (gauge)
 				{
-					int used = gauge.Binary(m_pending.ToArray(), this);
-					m_pending.RemoveRange(0, used);
-					continue;
+					while (TakeCommand(gauge, idle))
+					{
+					}
+					if (gauge.Uploading && m_pending.Count == 0 && (gauge.UploadLines > 0 ? idle > UploadEndPause : idle > UploadStartPause))
+						gauge.EndUpload(this);
 				}
-				while (TakeCommand(gauge, idle))
-				{
-				}
-				if (gauge.Uploading && m_pending.Count == 0 && (gauge.UploadLines > 0 ? idle > UploadEndPause : idle > UploadStartPause))
-					gauge.EndUpload(this);
 			}
 		}
 
@@ -194,6 +191,15 @@ namespace Instrument
 			}
 			if (text.Length == 0)
 				return false;
+			if (text.Length >= 8 && Gauge.MonitorWords.Contains(text.Substring(0, 4)))
+			{
+				if (idle <= FramePause)
+					return false;
+				byte[] frame = m_pending.ToArray();
+				m_pending.Clear();
+				gauge.Monitor(frame, this);
+				return true;
+			}
 			int stx = text.IndexOf('\x02');
 			if (stx >= 0 && (lineEnd < 0 || stx < lineEnd))
 			{

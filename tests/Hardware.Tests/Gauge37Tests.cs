@@ -54,35 +54,6 @@ namespace Hardware.Tests
 			m_device = gauge.Device;
 		}
 
-		/// <summary>
-		/// A file of blocks in the instruments' format, each closed by its real checksum.
-		/// </summary>
-		static string FtpFile(string folder, string name, params string[][] blocks)
-		{
-			List<string> lines = new List<string> { CPacketCheckSum.STX.ToString() };
-			foreach (string[] block in blocks)
-			{
-				long sum = 0;
-				foreach (string record in block)
-				{
-					sum += CPacketCheckSum.CalcPacketCheckSum(CPacketCheckSum.PadRight(record));
-					lines.Add(CPacketCheckSum.PadRight(record));
-				}
-				lines.Add(CPacketCheckSum.PadRight("EOB" + (sum & CPacketCheckSum.LOW_13_BIT).ToString("0000")));
-			}
-			lines.Add(CPacketCheckSum.ETX.ToString());
-			string path = Path.Combine(folder, name + ".txt");
-			File.WriteAllText(path, string.Join("\r\n", lines) + "\r\n");
-			return path;
-		}
-
-		static string Survey(string folder, string name)
-		{
-			return FtpFile(folder, name,
-				new[] { "SOBFILE_HEADER", "FNA" + name, "FTYINCREMENTAL        THK37DLP 0" },
-				new[] { "SOBTHK", "TH00.312 IN", "TH00.309 IN" });
-		}
-
 		[Fact]
 		public void StartReportsEachDevice()
 		{
@@ -146,12 +117,12 @@ namespace Hardware.Tests
 		[Fact]
 		public void WriteAndCreateFiles()
 		{
-			m_device.WriteFile(Survey(m_gauge.Folder, "NEWONE"));
+			m_device.WriteFile(Stand.Survey(m_gauge.Folder, "NEWONE"));
 			Stand.WaitUpload(m_device);
 			Assert.True(m_device.UploadRet);
 			Assert.Contains("TH00.312 IN", File.ReadAllText(Path.Combine(m_gauge.Store, "NEWONE")));
 
-			m_device.CreateFile(Survey(m_gauge.Folder, "NEWTWO"));
+			m_device.CreateFile(Stand.Survey(m_gauge.Folder, "NEWTWO"));
 			Stand.WaitUpload(m_device);
 			Assert.True(m_device.UploadRet);
 			Assert.Contains("NEWTWO", m_device.ReadDeviceDirectory());
@@ -160,7 +131,7 @@ namespace Hardware.Tests
 		[Fact]
 		public void AnUploadTheInstrumentRefusesFails()
 		{
-			string path = Survey(m_gauge.Folder, "BROKEN");
+			string path = Stand.Survey(m_gauge.Folder, "BROKEN");
 			File.WriteAllText(path, File.ReadAllText(path).Replace("TH00.309", "TH00.900"));
 			m_device.WriteFile(path);
 			Stand.WaitUpload(m_device);
@@ -182,7 +153,7 @@ namespace Hardware.Tests
 		[Fact]
 		public void Setups()
 		{
-			string setup = FtpFile(m_gauge.Folder, "S1", new[] { "SOBAPP_SETUP", "FNAPIPE-S1", "XD0D790" });
+			string setup = Stand.FtpFile(m_gauge.Folder, "S1", new[] { "SOBAPP_SETUP", "FNAPIPE-S1", "XD0D790" });
 			m_device.WriteAppSetup(setup);
 			Stand.WaitUpload(m_device);
 			Assert.True(m_device.UploadRet);

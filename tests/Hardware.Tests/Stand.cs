@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using Hardware;
+using ObtaLio;
 
 namespace Hardware.Tests
 {
@@ -84,6 +85,47 @@ namespace Hardware.Tests
 			if (!done.WaitOne(120000))
 				throw new TimeoutException("the devices did not start");
 			return status;
+		}
+
+		/// <summary>
+		/// A loopback port that nothing listens on.
+		/// </summary>
+		public static int FreePort()
+		{
+			System.Net.Sockets.TcpListener listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return port;
+		}
+
+		/// <summary>
+		/// A file of blocks in the instruments' format, each closed by its real checksum.
+		/// </summary>
+		public static string FtpFile(string folder, string name, params string[][] blocks)
+		{
+			List<string> lines = new List<string> { CPacketCheckSum.STX.ToString() };
+			foreach (string[] block in blocks)
+			{
+				long sum = 0;
+				foreach (string record in block)
+				{
+					sum += CPacketCheckSum.CalcPacketCheckSum(CPacketCheckSum.PadRight(record));
+					lines.Add(CPacketCheckSum.PadRight(record));
+				}
+				lines.Add(CPacketCheckSum.PadRight("EOB" + (sum & CPacketCheckSum.LOW_13_BIT).ToString("0000")));
+			}
+			lines.Add(CPacketCheckSum.ETX.ToString());
+			string path = Path.Combine(folder, name + ".txt");
+			File.WriteAllText(path, string.Join("\r\n", lines) + "\r\n");
+			return path;
+		}
+
+		public static string Survey(string folder, string name)
+		{
+			return FtpFile(folder, name,
+				new[] { "SOBFILE_HEADER", "FNA" + name, "FTYINCREMENTAL        THK37DLP 0" },
+				new[] { "SOBTHK", "TH00.312 IN", "TH00.309 IN" });
 		}
 
 		public static void WaitUpload(Device device)

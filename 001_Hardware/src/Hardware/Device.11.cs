@@ -351,6 +351,8 @@ namespace Hardware
             string strBuffer = "";
 
             StreamWriter sw = new StreamWriter(strFileName);
+            // Records end in CR LF on every platform, as the gauge reads them.
+            sw.NewLine = "\r\n";
 
             /////////////////////////////////////////////////////////////////////
 

@@ -409,6 +409,38 @@ namespace Hardware
 			}
 			return m_strRxData;
 		}
+
+		// Bytes of the last pipe read that a count-limited read has not handed on yet.
+		private byte[] m_byteCountRest = new byte[0];
+
+		/// <summary>
+		/// One pipe read, or what is left of the last one; null when nothing arrived.
+		/// </summary>
+		public override byte[] RecieveBufferByCount()
+		{
+			return RecieveBufferByCount(uint.MaxValue);
+		}
+
+		/// <summary>
+		/// At most iCount bytes of one pipe read; the rest is kept for the next call.
+		/// </summary>
+		public override byte[] RecieveBufferByCount(uint iCount)
+		{
+			if (m_byteCountRest.Length == 0)
+			{
+				int length = 0;
+				m_byteCountRest = winUsbPort.GetCharUsbData(ref length) ?? new byte[0];
+			}
+			if (m_byteCountRest.Length == 0)
+				return null;
+			int iTake = (int)Math.Min(iCount, (uint)m_byteCountRest.Length);
+			byte[] cRxBuff = new byte[iTake];
+			System.Array.Copy(m_byteCountRest, cRxBuff, iTake);
+			byte[] rest = new byte[m_byteCountRest.Length - iTake];
+			System.Array.Copy(m_byteCountRest, iTake, rest, 0, rest.Length);
+			m_byteCountRest = rest;
+			return cRxBuff;
+		}
 		#endregion
     }
 }
