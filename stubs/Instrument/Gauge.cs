@@ -12,7 +12,7 @@ namespace Instrument
 	class Gauge
 	{
 		public const string STX = "\x02", ETX = "\x03", CRLF = "\r\n", OK = "OK\r\n";
-		const int ScreenSize = 76800;
+		const int SingleScreenSize = 76800;
 		const int RecordCapacity = 20000, FileCapacity = 100;
 
 		protected readonly string m_store;
@@ -41,8 +41,10 @@ namespace Instrument
 			switch (model)
 			{
 				case "37DLP": return new Gauge(store, "37DL PLUS");
-				case "38DLP": return new Gauge(store, "38DLP") { m_screenWidth = 640, m_screenHeight = 480, m_screenBits = 8 };
-				case "MG2": return new Gauge(store, "MG2") { m_screenWidth = 96, m_screenHeight = 167, m_screenBits = 1 };
+				case "38DLP": return new Gauge(store, "38DLP").ScreenSize(640, 480, 8);
+				case "MG2": return new Gauge(store, "MG2").ScreenSize(96, 167, 1);
+				case "EPOCH4": return new Epoch4(store);
+				case "EPOCH600": return new Epoch600(store);
 			}
 			throw new ArgumentException("unknown model " + model);
 		}
@@ -57,9 +59,25 @@ namespace Instrument
 			get { return Path.Combine(m_store, "Languages"); }
 		}
 
-		public bool Uploading
+		protected Gauge ScreenSize(int width, int height, int bits)
+		{
+			m_screenWidth = width;
+			m_screenHeight = height;
+			m_screenBits = bits;
+			return this;
+		}
+
+		public virtual bool Uploading
 		{
 			get { return m_upload != null; }
+		}
+
+		/// <summary>
+		/// A command that carries data with line ends in it and no terminator: it ends at a pause.
+		/// </summary>
+		public virtual bool IsBulkCommand(string text)
+		{
+			return false;
 		}
 
 		public virtual bool IsBareCommand(string text)
@@ -148,7 +166,7 @@ namespace Instrument
 			{
 				if (command == "T")
 				{
-					byte[] screen = new byte[ScreenSize];
+					byte[] screen = new byte[SingleScreenSize];
 					for (int i = 0; i < screen.Length; i++)
 						screen[i] = (byte)(i % 251);
 					link.Send(screen);
@@ -252,7 +270,7 @@ namespace Instrument
 		/// The screen as a BMP file: the files' names written into it as bytes, so it follows the
 		/// store.
 		/// </summary>
-		byte[] Screen()
+		protected byte[] Screen()
 		{
 			int stride = (m_screenWidth * m_screenBits / 8 + 3) / 4 * 4;
 			int colours = m_screenBits == 1 ? 2 : 256;
@@ -266,6 +284,10 @@ namespace Instrument
 				w.Write(i * 255 / (colours - 1) * 0x010101);
 			byte[] text = Encoding.ASCII.GetBytes(string.Join(" ", Files()));
 			Array.Copy(text, 0, bmp, offset, Math.Min(text.Length, bmp.Length - offset));
+			// Links with XON/XOFF flow control would take these bytes as XON and XOFF.
+			for (int i = 0; i < bmp.Length; i++)
+				if (bmp[i] == 0x11 || bmp[i] == 0x13)
+					bmp[i]--;
 			return bmp;
 		}
 
@@ -348,12 +370,12 @@ namespace Instrument
 			}
 		}
 
-		public int UploadLines
+		public virtual int UploadLines
 		{
 			get { return m_lines.Count; }
 		}
 
-		public void UploadLine(string line)
+		public virtual void UploadLine(string line, Link link)
 		{
 			if (line != "" && line != STX && line != ETX)
 				m_lines.Add(line);
@@ -363,7 +385,7 @@ namespace Instrument
 		/// An upload ends when its lines stop: it is checked, stored under the name in its FNA
 		/// record and answered.
 		/// </summary>
-		public void EndUpload(Link link)
+		public virtual void EndUpload(Link link)
 		{
 			string command = m_upload;
 			List<string> lines = m_lines;

@@ -177,7 +177,7 @@ namespace Instrument
 			{
 				if (lineEnd < 0)
 					return false;
-				gauge.UploadLine(text.Substring(0, lineEnd));
+				gauge.UploadLine(text.Substring(0, lineEnd), this);
 				m_pending.RemoveRange(0, lineEnd + 2);
 				return true;
 			}
@@ -198,6 +198,14 @@ namespace Instrument
 				byte[] frame = m_pending.ToArray();
 				m_pending.Clear();
 				gauge.Monitor(frame, this);
+				return true;
+			}
+			if (gauge.IsBulkCommand(text))
+			{
+				if (idle <= BareCommandPause)
+					return false;
+				m_pending.Clear();
+				gauge.Command(text.TrimEnd('\r', '\n'), this);
 				return true;
 			}
 			int stx = text.IndexOf('\x02');

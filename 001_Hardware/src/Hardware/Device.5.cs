@@ -1176,9 +1176,8 @@ namespace Hardware
 				deviceCommPointer.m_strEndRec = strEnd;
 				strRet = deviceCommPointer.RxBuffer();
 				
-				// Success here means RxBuffer returned nothing, so any text received, including
-				// "OK", makes this return false.
-				bRet = ( strRet.Length == 0 );
+				// Success is the instrument's "OK".
+				bRet = ( strRet.IndexOf(strEnd) > -1 );
 			return bRet;
 		}
 		

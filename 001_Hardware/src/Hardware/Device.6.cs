@@ -647,7 +647,7 @@ namespace Hardware
             // InitRemoteCommands(), that is the folder above the executing assembly's own
             // directory, not that directory itself.
             strXmlPath = Path.GetDirectoryName(strPath);
-            String strFull = strXmlPath + @"\" + "Remote.xml";
+            String strFull = Path.Combine(strXmlPath, "Remote.xml");
 
             arValidCommands = new ArrayList();
             m_htGetCommandReference = new Hashtable();
