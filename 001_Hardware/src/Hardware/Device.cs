@@ -1280,9 +1280,12 @@ namespace Hardware
             return Connect(false) == 1;
         }
 
+        /// <summary>
+        /// Closes the link but keeps it, so Connect can open it again; CloseDevice ends the link.
+        /// </summary>
         public void Disconnect()
         {
-            CloseDevice();
+            deviceCommPointer.ClosePort();
         }
 
         public void Initialize(MellaRa.DeviceType eDeviceType, string aComPort, int nBaudRate, MellaRa.ACC_TYPE eAccType, int nTimeOut, bool bControl)

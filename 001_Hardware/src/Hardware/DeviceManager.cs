@@ -567,7 +567,7 @@ namespace Hardware
 
      if (strFName.Length > 0)
      {
-       strTestFilename = strPath + @"\" + strFName;
+       strTestFilename = Path.Combine(strPath, strFName);
 
        string [] strSplit =	strTestFilename.Split('.');
        if (strSplit.Length > 1)
@@ -597,7 +597,7 @@ namespace Hardware
            strTestFilename = fname;
          }
        }
-       strFile = Regex.Replace(strTestFilename , @".*\\" , "") ;
+       strFile = Path.GetFileName(strTestFilename) ;
        // check and replace on PC file name if it is on eight symbols
        if (strFileNum.Length == 0)
        {
@@ -666,7 +666,7 @@ namespace Hardware
 
      if (strFName.Length > 0)
      {
-       strTestFilename = strPath + @"\" + System.IO.Path.GetFileNameWithoutExtension(strFName) + ".4CL";
+       strTestFilename = Path.Combine(strPath, System.IO.Path.GetFileNameWithoutExtension(strFName) + ".4CL");
 
        FileInfo FileToCheck = new FileInfo(strTestFilename);
        if (FileToCheck.Exists)

@@ -61,7 +61,7 @@ namespace MellaRa
 		/// </summary>
 		public void Add(string strName, string strType, string strDbExtension, string strSeed, string strAltSeed, string strNumber)
 		{
-			// This constructor leaves m_strAltDbExtension null.
+			// This constructor has no alternate extension.
 			arRecords.Add(new CDeviceListInfo(strName, strType, strDbExtension, strSeed, strAltSeed, strNumber));
 		}
 
@@ -430,6 +430,7 @@ namespace MellaRa
 			m_strSeed = strSeed;
 			m_strNumber = strNumber;
 			m_strAltSeed = strAltSeed;
+			m_strAltDbExtension = "";
 			m_eDevice = (DeviceType)(System.Enum.Parse(typeof(DeviceType), m_strNumber));
 		}
 		#endregion

@@ -189,7 +189,8 @@ namespace MellaRa
 				case "EPOCH XT":	retVal = DeviceType.device_epochxt;		break;
 				case "EPOCH AFD/PA":retVal = DeviceType.device_epochAFD_PA;	break;
                 case "EPOCH 1000":  retVal = DeviceType.device_epoch1000;	break;
-                case "EPOCH 1000i": retVal = DeviceType.device_epoch1000i;	break;
+                case "EPOCH 1000i":
+                case "EPOCH 1000I": retVal = DeviceType.device_epoch1000i;	break;
                 case "EPOCH 600":	retVal = DeviceType.device_epoch600;	break;
                 case "EPOCH 650":	retVal = DeviceType.device_epoch650;	break;
                 case "EPOCH 6LT":	retVal = DeviceType.device_epoch6lt;	break;
