@@ -54,7 +54,7 @@ namespace CustomInstall
             // whose fields were never set by Install.
             assemblyLocation = this.GetType().Assembly.Location;
             applicationLocation = Path.GetDirectoryName(assemblyLocation);
-            logFilename = applicationLocation + @"\GageViewThicknessLog.txt";
+            logFilename = Path.Combine(applicationLocation, "GageViewThicknessLog.txt");
             // Commit opens the log with append false, so it replaces the log that Install and
             // Uninstall append to.
             streamWriter = new System.IO.StreamWriter(logFilename, false);
@@ -170,18 +170,17 @@ namespace CustomInstall
         {
             assemblyLocation = this.GetType().Assembly.Location;
             applicationLocation = Path.GetDirectoryName(assemblyLocation);
-            logFilename = applicationLocation + @"\GageViewThicknessLog.txt";
+            logFilename = Path.Combine(applicationLocation, "GageViewThicknessLog.txt");
             // Driver files are taken from Drivers\WinUsb under the assembly folder. If that folder
             // is missing, the assembly folder itself is used.
-            infFileLocation = Path.GetDirectoryName(assemblyLocation) + @"\Drivers\WinUsb";
+            infFileLocation = Path.Combine(Path.GetDirectoryName(assemblyLocation), "Drivers", "WinUsb");
             if (!Directory.Exists(infFileLocation))
             {
                 infFileLocation = Path.GetDirectoryName(assemblyLocation) ?? "";
             }
-            wdRegistrationExe = infFileLocation;
             // The wdreg tool for 64-bit or 32-bit Windows is picked to match the operating system,
             // not the process.
-            wdRegistrationExe += COSVersionInfo.IsWin64Bit ? @"\wdreg_x64.exe" : @"\wdreg_x32.exe";                
+            wdRegistrationExe = Path.Combine(infFileLocation, COSVersionInfo.IsWin64Bit ? "wdreg_x64.exe" : "wdreg_x32.exe");                
         }
 
         private void CopyDriverFilesToApplicationDirectory(bool boolCopy)
@@ -192,7 +191,7 @@ namespace CustomInstall
             FileInfo[] files = dir.GetFiles("*.*");
             foreach (FileInfo inFile in files)
             {
-                string outFile = applicationLocation + @"\" + inFile.Name;
+                string outFile = Path.Combine(applicationLocation, inFile.Name);
                 if (boolCopy)
                 {
                     // The copy overwrites existing files of the same name in the application
