@@ -236,10 +236,9 @@ namespace LormeFen
         public static void CopyFolderFromDevice(string sourcepath,string targetpath)
         {
             
-            // The trailing separators let names be appended directly, e.g. "\Data\" + "a.txt"
-            // gives "\Data\a.txt".
+            // The trailing separator lets device names be appended directly, e.g. "\Data\" +
+            // "a.txt" gives "\Data\a.txt"; local paths are joined with Path.Combine.
             sourcepath += @"\";
-            targetpath += @"\";
 
             DirectoryInfo sourceDir = new DirectoryInfo(sourcepath);            
             DirectoryInfo targetDir = new DirectoryInfo(targetpath);
@@ -254,15 +253,15 @@ namespace LormeFen
             fileArray= GetFiles(sourcepath,ref dirArray );                        
             for (int i = 0; i < fileArray.Length; i++)
             {
-                CopyFromDevice(sourcepath+ fileArray[i], targetpath + fileArray[i]);
+                CopyFromDevice(sourcepath+ fileArray[i], Path.Combine(targetpath, fileArray[i]));
             }
 
             for (int i = 0; i < dirArray.Length; i++)
             {
-                Directory.CreateDirectory(targetpath + dirArray[i]);
+                Directory.CreateDirectory(Path.Combine(targetpath, dirArray[i]));
                 // Each recursion level opens its own RAPI sessions through GetFiles and
                 // CopyFromDevice.
-                CopyFolderFromDevice(sourcepath +  dirArray[i], targetpath + dirArray[i]);
+                CopyFolderFromDevice(sourcepath +  dirArray[i], Path.Combine(targetpath, dirArray[i]));
             }
         }
 
@@ -562,9 +561,14 @@ namespace LormeFen
                 cMethod.eReomtingCMD = Remoting.RemotingCMD.cmd_Update;
                 cMethod.oValue = strValue;                
 
+                // The event is reset before Send, so a reply that arrives before the wait starts
+
+                // still counts.
+
+                _asyncEvent.Reset();
+
                 if (Send(ref cMethod))
                 {             
-                    _asyncEvent.Reset();
                     bStatus = _asyncEvent.WaitOne(2000, false);
                     if (bStatus)
                     {
@@ -745,7 +749,6 @@ namespace LormeFen
                 _asyncEvent.Reset();
                 if (Send(ref oMethod))
                 {                    
-                    _asyncEvent.Reset();
                     bStatus = _asyncEvent.WaitOne(nTimeout, false);
                     if (bStatus)
                     {
@@ -882,9 +885,14 @@ namespace LormeFen
                 cMethod.strParamType = strParam;
                 cMethod.eReomtingCMD = Remoting.RemotingCMD.cmd_GetValue;
 
+                // The event is reset before Send, so a reply that arrives before the wait starts
+
+                // still counts.
+
+                _asyncEvent.Reset();
+
                 if (Send(ref cMethod))
                 {
-                    _asyncEvent.Reset();
                     bStatus = _asyncEvent.WaitOne(1000, false);
                     if (bStatus)
                     {
@@ -930,9 +938,14 @@ namespace LormeFen
                 // The gauge receives nKey - 1, so key 1 goes out as 0.
                 cMethod.oValue = nKey-1;
 
+                // The event is reset before Send, so a reply that arrives before the wait starts
+
+                // still counts.
+
+                _asyncEvent.Reset();
+
                 if (Send(ref cMethod))
                 {             
-                    _asyncEvent.Reset();
                     bStatus = _asyncEvent.WaitOne(1000, false);
                     if (bStatus)
                     {
@@ -978,9 +991,11 @@ namespace LormeFen
                 cMethod.strParamType = strParam;
                 cMethod.eReomtingCMD = Remoting.RemotingCMD.cmd_AutoXX;
                 cMethod.oValue = 0;
+                // The event is reset before Send, so a reply that arrives before the wait starts
+                // still counts.
+                _asyncEvent.Reset();
                 if (Send(ref cMethod))
                 {                    
-                    _asyncEvent.Reset();
                     bStatus = _asyncEvent.WaitOne(5000, false);
                     if (bStatus)
                     {
@@ -1026,9 +1041,14 @@ namespace LormeFen
                 Remoting.cMethod cMethod = new Remoting.cMethod();                
                 cMethod.eReomtingCMD = Remoting.RemotingCMD.cmd_TestDPRam;                
 
+                // The event is reset before Send, so a reply that arrives before the wait starts
+
+                // still counts.
+
+                _asyncEvent.Reset();
+
                 if (Send(ref cMethod))
                 {             
-                    _asyncEvent.Reset();
                     bStatus = _asyncEvent.WaitOne(5000, false);
                     if (bStatus)
                     {

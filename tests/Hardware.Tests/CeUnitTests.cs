@@ -1,0 +1,137 @@
+using System;
+using System.IO;
+using System.Threading;
+using Xunit;
+
+namespace Hardware.Tests
+{
+	/// <summary>
+	/// A Windows CE flaw detector's file system in a folder, reached through the rapi stand-in,
+	/// and its remoting client played by the unit stand-in.
+	/// </summary>
+	public sealed class CeUnitFolder : IDisposable
+	{
+		public readonly string Root, Pc;
+
+		public CeUnitFolder()
+		{
+			string folder = Stand.NewFolder();
+			Root = Path.Combine(folder, "unit");
+			Pc = Path.Combine(folder, "pc");
+			Directory.CreateDirectory(Pc);
+			foreach (string dir in new[] { "Windows", "Temp", @"Storage Card/Files/Sub" })
+				Directory.CreateDirectory(Path.Combine(Root, dir));
+			File.WriteAllText(Path.Combine(Root, "Windows", "EpochLT.exe"), "");
+			File.WriteAllText(Path.Combine(Root, "Windows", "parameters.txt"),
+				"param_VER=1.2.3.4|EPOCH XT\nparam_Gain=24\nparam_Range=2\nparam_LastKey=0\nparam_AutoCal=Idle\n");
+			File.WriteAllText(Path.Combine(Root, "Storage Card", "Files", "1"), "MEAS 1 0.250");
+			File.WriteAllText(Path.Combine(Root, "Storage Card", "Files", "Sub", "2"), "MEAS 2 0.300");
+			Environment.SetEnvironmentVariable("CE_DEVICE_ROOT", Root);
+			Environment.SetEnvironmentVariable("CE_UNIT_CLIENT", "mono '" + Path.Combine(Stand.Here, "CeUnit.exe") + "'");
+		}
+
+		public void Dispose()
+		{
+			Environment.SetEnvironmentVariable("CE_DEVICE_ROOT", null);
+		}
+	}
+
+	[Collection("Instruments")]
+	public class CeUnitTests : IClassFixture<CeUnitFolder>
+	{
+		readonly CeUnitFolder m_unit;
+
+		public CeUnitTests(CeUnitFolder unit)
+		{
+			m_unit = unit;
+		}
+
+		/// <summary>
+		/// The unit's client connects back a moment after Init returns.
+		/// </summary>
+		public static void WaitForUnit(LormeFen.LormeFen client)
+		{
+			for (int i = 0; i < 30 && client.GetValue("param_VER")[0] != "True"; i++)
+				Thread.Sleep(100);
+		}
+
+		[Fact]
+		public void LormeFenTalksToTheUnit()
+		{
+			LormeFen.LormeFen client = new LormeFen.LormeFen();
+			Assert.True(client.Init());
+			WaitForUnit(client);
+			try
+			{
+				string value = "";
+				Assert.True(client.GetValue("param_Gain", ref value));
+				Assert.Equal("24", value);
+				Assert.True(client.SetValue("param_Gain", "31"));
+				Assert.Equal(new[] { "True", "31" }, client.GetValue("param_Gain"));
+				Assert.Equal(new[] { "True", "31" }, client.GetKeyValue("param_Gain"));
+				Assert.True(client.GetValue("param_Range", ref value, true));
+				Assert.Equal("2", value);
+				Assert.True(client.UpdateValue("param_Range", "4"));
+				Assert.False(client.SetValue("param_NoSuch", "1"));
+				Assert.True(client.GetValue("param_NoSuch", ref value));
+				Assert.StartsWith("Error", value);
+
+				Assert.True(client.SendSoftKey("127.0.0.1", 5));
+				Assert.Equal("4", client.GetValue("param_LastKey")[1]);
+				Assert.True(client.SendAutoXX("param_AutoCal"));
+				Assert.Equal("Done", client.GetValue("param_AutoCal")[1]);
+				string dpram = "";
+				Assert.True(client.TestDPRam(ref dpram));
+				Assert.Contains("DPRAM OK", dpram);
+
+				string meas = Path.Combine(m_unit.Pc, "meas.dat");
+				value = "1," + meas;
+				Assert.True(client.GetValue("param_FileMeas", ref value));
+				Assert.Equal("MEAS 1 0.250", File.ReadAllText(meas));
+				File.Delete(meas);
+				Assert.True(client.CopyFromDevice());
+				Assert.True(File.Exists(meas));
+
+				string export = Path.Combine(m_unit.Pc, "export");
+				value = "all," + export;
+				Assert.True(client.GetValue("param_FileExport", ref value));
+				Assert.Equal("MEAS 2 0.300", File.ReadAllText(Path.Combine(export, "Sub", "2")));
+
+				Assert.True(client.Stop());
+				Assert.True(client.Init());
+				WaitForUnit(client);
+				Assert.Equal(new[] { "True", "31" }, client.GetValue("param_Gain"));
+			}
+			finally
+			{
+				client.Stop();
+			}
+		}
+
+		[Fact]
+		public void FilesAndProgramsOfTheUnit()
+		{
+			string local = Path.Combine(m_unit.Pc, "copy1");
+			Assert.True(LormeFen.LormeFen.CopyFromDevice(@"\Storage Card\files\1", local));
+			Assert.Equal("MEAS 1 0.250", File.ReadAllText(local));
+			Assert.False(LormeFen.LormeFen.CopyFromDevice(@"\Storage Card\files\9", local + "x"));
+
+			string[] dirs = null;
+			Assert.Equal(new[] { "1" }, LormeFen.LormeFen.GetFiles(@"\Storage Card\Files", ref dirs));
+			Assert.Equal(new[] { "Sub" }, dirs);
+
+			string tree = Path.Combine(m_unit.Pc, "tree");
+			LormeFen.LormeFen.CopyFolderFromDevice(@"\Storage Card\Files", tree);
+			Assert.Equal("MEAS 2 0.300", File.ReadAllText(Path.Combine(tree, "Sub", "2")));
+
+			LormeFen.LormeFen.CreateProcess(@"\Windows\EpochLT.exe", "-remote");
+			Assert.True(new LormeFen.LormeFen().StartScanning());
+			string processes = Path.Combine(m_unit.Root, "Temp", "processes.txt");
+			string scanning = Path.Combine(m_unit.Root, "Temp", "scanning.txt");
+			for (int i = 0; i < 100 && !(File.Exists(processes) && File.Exists(scanning)); i++)
+				Thread.Sleep(100);
+			Assert.Equal(@"\Windows\EpochLT.exe -remote", File.ReadAllText(processes).Trim());
+			Assert.True(File.Exists(scanning));
+		}
+	}
+}
