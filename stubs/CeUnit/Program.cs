@@ -75,7 +75,15 @@ class Program
 			{
 				string message = text.ToString(0, end).Trim('\uFEFF', ' ', '\r', '\n', '\0');
 				text.Remove(0, end + End.Length);
-				cMethod reply = Answer((cMethod)new XmlSerializer(typeof(cMethod)).Deserialize(new StringReader(message)));
+				cMethod reply;
+				try
+				{
+					reply = Answer((cMethod)new XmlSerializer(typeof(cMethod)).Deserialize(new StringReader(message)));
+				}
+				catch (InvalidOperationException)
+				{
+					continue; // not a request this unit can read
+				}
 				if (reply != null)
 				{
 					MemoryStream ms = new MemoryStream();

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Threading;
+using Hardware;
 using Xunit;
 
 namespace Hardware.Tests
@@ -23,7 +24,7 @@ namespace Hardware.Tests
 				Directory.CreateDirectory(Path.Combine(Root, dir));
 			File.WriteAllText(Path.Combine(Root, "Windows", "EpochLT.exe"), "");
 			File.WriteAllText(Path.Combine(Root, "Windows", "parameters.txt"),
-				"param_VER=1.2.3.4|EPOCH XT\nparam_Gain=24\nparam_Range=2\nparam_LastKey=0\nparam_AutoCal=Idle\n");
+				"param_VER=1.2.3.4|EPOCH XT\nparam_Gain=24\nparam_Range=2\nparam_LastKey=0\nparam_AutoCal=Idle\nparam_Velocity=0.2332\n");
 			File.WriteAllText(Path.Combine(Root, "Storage Card", "Files", "1"), "MEAS 1 0.250");
 			File.WriteAllText(Path.Combine(Root, "Storage Card", "Files", "Sub", "2"), "MEAS 2 0.300");
 			Environment.SetEnvironmentVariable("CE_DEVICE_ROOT", Root);
@@ -105,6 +106,42 @@ namespace Hardware.Tests
 			finally
 			{
 				client.Stop();
+			}
+		}
+
+		[Fact]
+		public void EpochXtThroughDevice()
+		{
+			Environment.CurrentDirectory = Stand.NewFolder();
+			Stand.Profile("EPOCH XT", "ASYNC");
+			DeviceManager manager = new DeviceManager();
+			Assert.Equal(new[] { "EPOCH XT -> ASYNC", "Done" }, Stand.Start(manager));
+			Device xt = manager.FindDevice("EPOCH XT");
+			try
+			{
+				WaitForUnit(xt.GetLormeFen());
+				string value = "";
+				Assert.True(xt.SetValue("param_Velocity", "0.25"), "set");
+				Assert.True(xt.GetValue("param_Velocity", ref value), "get");
+				Assert.Equal("0.25", value);
+				Assert.Equal(new[] { "True", "0.25" }, xt.GetKeyValue("param_Velocity"));
+				Assert.True(xt.UpdateValue("param_Velocity", "0.26"), "update");
+				Assert.True(xt.SendSoftKey("127.0.0.1", 3), "key");
+				string dpram = "";
+				Assert.True(xt.TestDPRam(ref dpram), "dpram");
+
+				string sent;
+				Assert.True(xt.SendCommand("param_Velocity 0.3", out sent, false, false), "command");
+				Assert.Equal("OK", xt.GetResponce(""));
+
+				string meas = Path.Combine(m_unit.Pc, "xt.dat");
+				Assert.True(xt.GetAllFilesMeas("1," + meas), "meas");
+				Assert.Equal("MEAS 1 0.250", File.ReadAllText(meas));
+				Assert.True(xt.Stop());
+			}
+			finally
+			{
+				manager.CloseDevices();
 			}
 		}
 

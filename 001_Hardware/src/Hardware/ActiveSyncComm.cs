@@ -147,7 +147,7 @@ namespace Hardware
                     // the catch returns false.
                     bRet = Comm.PanCom.SetValue(strs[0], strs[1]);
 					if (bRet == true)
-						m_strRxData = "0K";
+						m_strRxData = "OK";
 				}
 				// This restore runs only on success; when an exception is thrown the retry count
 				// stays at 1.

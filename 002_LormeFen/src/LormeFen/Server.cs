@@ -250,11 +250,16 @@ namespace LormeFen
                 return false;
             try
             {
-                if (byteData.Length > 0)
-                    this.handler.BeginSend(byteData, 0, byteData.Length, SocketFlags.None, new AsyncCallback(this.SendCallback), (object)this.handler);
+                // A message and its terminator go out together, so a message sent at the same
+                // time from another thread cannot land between them.
+                lock (this)
+                {
+                    if (byteData.Length > 0)
+                        this.handler.BeginSend(byteData, 0, byteData.Length, SocketFlags.None, new AsyncCallback(this.SendCallback), (object)this.handler);
 
-                this._asyncEvent.Reset();
-                this.handler.BeginSend(Server.TerminatorBytes, 0, Server.TerminatorBytes.Length, SocketFlags.None, new AsyncCallback(this.SendCallback), (object)this.handler);
+                    this._asyncEvent.Reset();
+                    this.handler.BeginSend(Server.TerminatorBytes, 0, Server.TerminatorBytes.Length, SocketFlags.None, new AsyncCallback(this.SendCallback), (object)this.handler);
+                }
 
                 return true;
             }
