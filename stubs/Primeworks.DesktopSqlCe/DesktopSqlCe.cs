@@ -34,6 +34,7 @@ namespace Primeworks.DesktopSqlCe
 		public int Timeout;
 		public bool IsOpen { get; private set; }
 		public Pipe(License license) { m_license = license; }
+		internal License License { get { return m_license; } }
 		public void OpenLocal() { m_license.Check(); IsOpen = true; }
 		public void OpenRAPI() { m_license.Check(); IsOpen = true; }
 		public void Close() { IsOpen = false; }
@@ -96,7 +97,8 @@ namespace Primeworks.DesktopSqlCe
 		public SqlCeDatabase(Pipe pipe, string fileName) { m_pipe = pipe; FileName = fileName; }
 		public bool Open()
 		{
-			if (m_pipe == null || !m_pipe.IsOpen) throw new SqlCeException("The pipe is not open.");
+			if (m_pipe == null) throw new SqlCeException("There is no pipe.");
+			if (!m_pipe.IsOpen) m_pipe.License.Check();
 			IsOpen = true;
 			return IsOpen;
 		}

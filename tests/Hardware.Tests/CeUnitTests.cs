@@ -59,7 +59,8 @@ namespace Hardware.Tests
 		[Fact]
 		public void LormeFenTalksToTheUnit()
 		{
-			LormeFen.LormeFen client = new LormeFen.LormeFen();
+			// One client a process, as the library keeps it: its server holds port 20248.
+			LormeFen.LormeFen client = Comm.PanCom ?? (Comm.PanCom = new LormeFen.LormeFen());
 			Assert.True(client.Init());
 			WaitForUnit(client);
 			try

@@ -91,7 +91,7 @@ namespace CEAdapter
             InitTableArrays();
             try
             {
-                m_cDatabaseVersion = new Version(ReadDatabaseVersion());
+                if (ReadDatabaseVersion() != "") m_cDatabaseVersion = new Version(m_strDatabaseVersion);
             }
             catch (Exception e)
             {
@@ -122,10 +122,11 @@ namespace CEAdapter
                 m_strParameter = strPath + "\\" + strBackup + "Parameter.sdf";
                 m_strPAProbe = strPath + "\\" + strBackup + "PAProbeWedge.sdf";
                 m_strPAWedge = strPath + "\\" + strBackup + "PAProbeWedge.sdf";
-                m_cDatabaseVersion = new Version(ReadDatabaseVersion());
+                // An unreadable database has no version and keeps the default one.
+                if (ReadDatabaseVersion() != "") m_cDatabaseVersion = new Version(m_strDatabaseVersion);
             }
 
-            m_cDatabaseVersion = new Version(ReadDatabaseVersion());
+            if (ReadDatabaseVersion() != "") m_cDatabaseVersion = new Version(m_strDatabaseVersion);
             bool bValid = OpenDataloggerConnection();
 
             if (bValid)
@@ -551,8 +552,7 @@ namespace CEAdapter
                     CloseDatatloggerConnection();
                     break;
                 case "FILEREADINGS":
-                    OpenDataloggerConnection();
-                    this.ReadAllSurveyReadings(arSplit[1]);
+                    if (OpenDataloggerConnection()) this.ReadAllSurveyReadings(arSplit[1]);
                     CloseDatatloggerConnection();
                     break;
                 case "FILEWRITE":
@@ -2442,7 +2442,7 @@ namespace CEAdapter
             int iKey = (int)htUploadFile["GeneralKey"];
 
             m_strtable = "General";
-            this.OpenParameterConnection();
+            if (!this.OpenParameterConnection()) return false;
             if (iKey > 0)
             {
                 m_strSql = "SELECT * FROM General";
@@ -2514,7 +2514,7 @@ namespace CEAdapter
         private bool WriteReportHeaders(Hashtable htUpload)
         {
             m_strtable = "General";
-            this.OpenParameterConnection();
+            if (!this.OpenParameterConnection()) return false;
 
             StringBuilder strData = new StringBuilder();
             SqlCeCommand cmd;
@@ -2622,7 +2622,8 @@ namespace CEAdapter
         {
             Hashtable htKeys = new Hashtable();
             m_strtable = "parameter";
-            OpenParameterConnection();
+            // Without the database there is nothing to read; the error is already recorded.
+            if (!OpenParameterConnection()) return;
             m_htValueList = new Hashtable();
             m_ParameterAdapter.SelectCommand = new SqlCeCommand("SELECT * FROM parameter", m_ParameterConnection);
             DataTable dt1 = this.FillDataTable(m_ParameterAdapter);
@@ -2678,7 +2679,7 @@ namespace CEAdapter
         private bool WriteEditableParams(Hashtable htUpload)
         {
             m_strtable = "parameter";
-            OpenParameterConnection();
+            if (!OpenParameterConnection()) return false;
             m_htValueList = new Hashtable();
             m_ParameterAdapter.SelectCommand = new SqlCeCommand("SELECT * FROM parameter", m_ParameterConnection);
             DataTable dt1 = FillDataTable(m_ParameterAdapter);
@@ -2754,7 +2755,7 @@ namespace CEAdapter
         {
             m_htValueList = new Hashtable();
             m_strtable = "parameter";
-            OpenDataloggerConnection();
+            if (!OpenDataloggerConnection()) return;
             m_htValueList = new Hashtable();
             m_DataloggerAdapter.SelectCommand = new SqlCeCommand("SELECT * FROM parameter WHERE parameterID LIKE 'param_R_%'", m_DataloggerConnection);
             DataTable dt1 = FillDataTable(m_DataloggerAdapter);
@@ -2825,6 +2826,7 @@ namespace CEAdapter
         private bool WriteMeasurementSchemeTable(Hashtable htdata)
         {
             bool isSuccess = true;
+            if (!OpenParameterConnection()) return false;
             string[] arScheme = (string[])htdata["MeasSchemes"];
 
             Hashtable htOverWrite = new Hashtable();
