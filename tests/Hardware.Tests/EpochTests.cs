@@ -162,6 +162,15 @@ namespace Hardware.Tests
 		}
 
 		[Fact]
+		public void Epoch600WritesAFile()
+		{
+			m_epoch600.WriteFile(Stand.Survey(m_epochs.Folder, "E600"));
+			Stand.WaitUpload(m_epoch600);
+			Assert.True(m_epoch600.UploadRet);
+			Assert.True(File.Exists(Path.Combine(m_epochs.Store600, "E600")));
+		}
+
+		[Fact]
 		public void ScreenCapture()
 		{
 			foreach (Device device in new[] { m_epoch4, m_epoch600 })
