@@ -51,7 +51,7 @@ namespace Instrument
 
 	class Epoch600 : Gauge
 	{
-		readonly List<Parameter> m_parameters = Parameter.Table();
+		protected readonly List<Parameter> m_parameters = Parameter.Table();
 
 		public Epoch600(string store) : base(store, "EPOCH 600")
 		{
@@ -122,7 +122,6 @@ namespace Instrument
 	class Epoch4 : Epoch600
 	{
 		const int MemoryCapacity = 0x100000;
-		readonly List<Parameter> m_parameters = Parameter.Table();
 		string m_units = "mm";
 		string m_upload;
 		int m_slot;

@@ -218,8 +218,9 @@ namespace Instrument
 					link.Send(Screen());
 					break;
 				case "MEMORY?":
-					int records = Files().Sum(f => ReadRecords(f).Length);
-					link.Send((RecordCapacity - records) + " " + (FileCapacity - Files().Count()) + " " + Files().Count() + CRLF + OK);
+					string[] files = Files().ToArray();
+					int records = files.Sum(f => ReadRecords(f).Length);
+					link.Send((RecordCapacity - records) + " " + (FileCapacity - files.Length) + " " + files.Length + CRLF + OK);
 					break;
 				case "VER?":
 					link.Send(m_version + CRLF + OK);

@@ -562,11 +562,8 @@ namespace LormeFen
                 cMethod.oValue = strValue;                
 
                 // The event is reset before Send, so a reply that arrives before the wait starts
-
                 // still counts.
-
                 _asyncEvent.Reset();
-
                 if (Send(ref cMethod))
                 {             
                     bStatus = _asyncEvent.WaitOne(2000, false);
@@ -886,11 +883,8 @@ namespace LormeFen
                 cMethod.eReomtingCMD = Remoting.RemotingCMD.cmd_GetValue;
 
                 // The event is reset before Send, so a reply that arrives before the wait starts
-
                 // still counts.
-
                 _asyncEvent.Reset();
-
                 if (Send(ref cMethod))
                 {
                     bStatus = _asyncEvent.WaitOne(1000, false);
@@ -939,11 +933,8 @@ namespace LormeFen
                 cMethod.oValue = nKey-1;
 
                 // The event is reset before Send, so a reply that arrives before the wait starts
-
                 // still counts.
-
                 _asyncEvent.Reset();
-
                 if (Send(ref cMethod))
                 {             
                     bStatus = _asyncEvent.WaitOne(1000, false);
@@ -1042,11 +1033,8 @@ namespace LormeFen
                 cMethod.eReomtingCMD = Remoting.RemotingCMD.cmd_TestDPRam;                
 
                 // The event is reset before Send, so a reply that arrives before the wait starts
-
                 // still counts.
-
                 _asyncEvent.Reset();
-
                 if (Send(ref cMethod))
                 {             
                     bStatus = _asyncEvent.WaitOne(5000, false);
