@@ -162,6 +162,27 @@ namespace Hardware.Tests
 		}
 
 		[Fact]
+		public void Epoch4FileSavedOnThePC()
+		{
+			int slot = Array.IndexOf(m_epoch4.ReadDeviceDirectory(), "WELD1") + 1;
+			EP4File saver = new EP4File { strDevLanguage = "" };
+			string folder = Directory.CreateDirectory(Path.Combine(m_epochs.Folder, "john.doe")).FullName;
+			string text = saver.WritetoPC(@"DIR\WELD1.X", "", folder, m_epoch4.ReadFile(slot));
+			Assert.Equal(Path.Combine(folder, "WELD1.4CL"), text);
+			Assert.Contains("<FILE_NAME>WELD1</FILE_NAME>", File.ReadAllText(text));
+			Assert.DoesNotContain("OK\r\n", File.ReadAllText(text));
+
+			folder = Directory.CreateDirectory(Path.Combine(m_epochs.Folder, "saved-WELD1.v1")).FullName;
+			byte[] download = m_epoch4.ReadFileByte(slot);
+			string bytes = saver.WritetoPCByte("WELD1", "", folder, ref download);
+			Assert.Equal(Path.Combine(folder, "WELD1.4CL"), bytes);
+			string saved = File.ReadAllText(bytes);
+			Assert.StartsWith("<?xml version=\"1.0\" encoding=\"windows-1251\"?>", saved);
+			Assert.Equal("WELD1___.4CL", saved.Substring(174, 12));
+			Assert.EndsWith("</EPOCH4>" + new string(' ', 50) + "\r\n", saved);
+		}
+
+		[Fact]
 		public void Epoch600WritesAFile()
 		{
 			m_epoch600.WriteFile(Stand.Survey(m_epochs.Folder, "E600"));

@@ -158,15 +158,6 @@ namespace Hardware.Tests
 		}
 
 		[Fact]
-		public void DownloadedEpoch4FileWrittenToDisk()
-		{
-			string folder = Stand.NewFolder();
-			string written = new EP4File().WritetoPC(@"DIR\WELD1.X", "", folder, "FRD 1 OK\r\n<EPOCH4>WELD1</EPOCH4>");
-			Assert.Equal(Path.Combine(folder, "WELD1.4CL"), written);
-			Assert.Equal("<EPOCH4>WELD1</EPOCH4>", File.ReadAllText(written));
-		}
-
-		[Fact]
 		public void ProgressDialogs()
 		{
 			using (CEAdapter.frmProgress progress = new CEAdapter.frmProgress(50))

@@ -569,15 +569,14 @@ namespace Hardware
      {
        strTestFilename = Path.Combine(strPath, strFName);
 
-       string [] strSplit =	strTestFilename.Split('.');
+       string [] strSplit =	strFName.Split('.');
        if (strSplit.Length > 1)
        {
-         // Splits at the first dot, so a dot anywhere in the path cuts the name there before
-         // ".4CL" is added.
+         // Splits the file's own name at its first dot before ".4CL" is added.
          if (strFileNum.Length > 0)
-           strTestFilename = strSplit[0] + strFileNum + ".4CL" ;
+           strTestFilename = Path.Combine(strPath, strSplit[0] + strFileNum + ".4CL") ;
          else
-           strTestFilename = strSplit[0] + ".4CL" ;
+           strTestFilename = Path.Combine(strPath, strSplit[0] + ".4CL") ;
        }
        FileInfo FileToCheck = new FileInfo(strTestFilename);
 
@@ -683,7 +682,7 @@ namespace Hardware
            strTestFilename = fname;
          }
        }
-       strFile = Regex.Replace(strTestFilename, @".*\\", "");
+       strFile = Path.GetFileName(strTestFilename);
        /*
         * check and replace on the filename if it is not on eight symbols
        */
