@@ -4,8 +4,9 @@
  * uses; the unit is there when the folder is. CeRapiInvoke of PANStartRemotingClient and
  * PANStartScanningClient, and CeCreateProcess, start the unit stand-in, whose command line
  * CE_UNIT_CLIENT gives. Strings arrive as UTF-16, as Mono marshals CharSet.Unicode.
- * CeRapiInitEx hands back the handle of a signalled System.Threading.ManualResetEvent, made
- * through Mono's embedding API in the running process, so LormeFen can wait on it. */
+ * CeRapiInitEx hands back the handle of a System.Threading.ManualResetEvent, made through Mono's
+ * embedding API in the running process, so LormeFen can wait on it. As with ActiveSync, the event
+ * is signalled when a unit is attached and stays unsignalled when none is. */
 #define _GNU_SOURCE
 #include <dirent.h>
 #include <fnmatch.h>
@@ -87,11 +88,10 @@ uint32_t CeRapiInitEx(void *init)
 	MonoDomain *domain = mono_get_root_domain();
 	MonoClass *event_class, *wait_class;
 	MonoObject *event, *handle;
-	mono_bool initial = 1;
+	mono_bool initial = unit_present();
 	void *args[1] = { &initial };
 	void *native;
 
-	if (!unit_present()) return 0x80004005;
 	mono_thread_attach(domain);
 	event_class = mono_class_from_name(mono_get_corlib(), "System.Threading", "ManualResetEvent");
 	wait_class = mono_class_from_name(mono_get_corlib(), "System.Threading", "WaitHandle");

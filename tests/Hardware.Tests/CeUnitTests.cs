@@ -171,5 +171,20 @@ namespace Hardware.Tests
 			Assert.Equal(@"\Windows\EpochLT.exe -remote", File.ReadAllText(processes).Trim());
 			Assert.True(File.Exists(scanning));
 		}
+
+		[Fact]
+		public void InitWithNoUnitAttached()
+		{
+			LormeFen.LormeFen client = Comm.PanCom ?? (Comm.PanCom = new LormeFen.LormeFen());
+			Environment.SetEnvironmentVariable("CE_DEVICE_ROOT", Path.Combine(m_unit.Pc, "no-unit"));
+			try
+			{
+				Assert.False(client.Init());
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("CE_DEVICE_ROOT", m_unit.Root);
+			}
+		}
 	}
 }
