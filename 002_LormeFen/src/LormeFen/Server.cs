@@ -120,6 +120,7 @@ namespace LormeFen
         {
             this._disconnecting = true;
             this.ShuttingDown = true;
+            lock (this)
             if (this.handler != null)
             {
                 this.handler.Shutdown(SocketShutdown.Both);
@@ -312,6 +313,7 @@ namespace LormeFen
             }
             Monitor.Exit((object)this.connectedSocks);
 
+            lock (this)
             if (ws != null)
             {
                 if (ws.Connected)
