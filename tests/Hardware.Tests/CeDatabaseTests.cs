@@ -45,6 +45,8 @@ namespace Hardware.Tests
 				adapter.SendRequest(request);
 				Assert.True(adapter.LastError != "", request);
 			}
+			Assert.False(adapter.IsProbeUsedInReadings("P1"));
+			Refused(adapter);
 			DataTable probes = new DataTable("Probe");
 			probes.Columns.Add("Name");
 			DataRow probe = probes.Rows.Add("P1");

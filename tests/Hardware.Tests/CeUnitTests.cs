@@ -114,6 +114,7 @@ namespace Hardware.Tests
 		public void EpochXtThroughDevice()
 		{
 			Environment.CurrentDirectory = Stand.NewFolder();
+			File.WriteAllText(Path.Combine(m_unit.Root, "Windows", "Datalogger.sdf"), "");
 			Stand.Profile("EPOCH XT", "ASYNC");
 			DeviceManager manager = new DeviceManager();
 			Assert.Equal(new[] { "EPOCH XT -> ASYNC", "Done" }, Stand.Start(manager));
@@ -128,6 +129,11 @@ namespace Hardware.Tests
 				Assert.Equal(new[] { "True", "0.25" }, xt.GetKeyValue("param_Velocity"));
 				Assert.True(xt.UpdateValue("param_Velocity", "0.26"), "update");
 				Assert.True(xt.SendSoftKey("127.0.0.1", 3), "key");
+				Device_Interface device = xt;
+				Assert.True(device.SendMacro(1, 7), "macro");
+				Assert.Equal("6", xt.GetKeyValue("param_LastKey")[1]);
+				Assert.True(device.SendRequest("FILEDIR?"), "request");
+				Assert.Contains("license", xt.GetCEAdapter().LastError, StringComparison.OrdinalIgnoreCase);
 				string dpram = "";
 				Assert.True(xt.TestDPRam(ref dpram), "dpram");
 

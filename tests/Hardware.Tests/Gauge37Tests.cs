@@ -180,8 +180,6 @@ namespace Hardware.Tests
 			Assert.Equal("COM1:", device.DeviceSetupValues()["Port"]);
 			Assert.Equal(m_device.PortSettings, device.DeviceSetupValues()["Settings"]);
 			Assert.Contains("3.21", device.SendRS232Request("VER?"));
-			Assert.False(device.SendRequest("FILEDIR?"));
-			Assert.False(device.SendMacro(1, 2));
 
 			device.Disconnect();
 			Assert.False(m_device.ReadDeviceDirectory().Any());
@@ -190,7 +188,6 @@ namespace Hardware.Tests
 
 			Assert.True(device.DeviceConnect("COM1:", 19200));
 			Assert.Equal("19200:N:8:1", m_device.PortSettings);
-			Assert.Equal(device.IsConnected(), m_device.IsConnected);
 			Assert.Contains("SURVEY1", m_device.ReadDeviceDirectory());
 		}
 

@@ -2209,7 +2209,7 @@ namespace CEAdapter
             // command. For versions outside 1.0 to 1.2 the previous m_strSql is reused unchanged.
             m_strSql = m_strSql.Replace("?", iKey.ToString());
 
-            OpenDataloggerConnection();
+            if (!OpenDataloggerConnection()) return false;
             m_DataloggerAdapter.SelectCommand = new SqlCeCommand(m_strSql, m_DataloggerConnection);
             DataTable dt = FillDataTable(m_DataloggerAdapter);
             bReturn = dt.Rows.Count > 0;
