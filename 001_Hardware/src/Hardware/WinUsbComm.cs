@@ -410,26 +410,43 @@ namespace Hardware
 			return m_strRxData;
 		}
 
-		// Bytes of the last pipe read that a count-limited read has not handed on yet.
+		// Bytes of the pipe reads that a count-limited read has not handed on yet.
 		private byte[] m_byteCountRest = new byte[0];
 
 		/// <summary>
-		/// One pipe read, or what is left of the last one; null when nothing arrived.
+		/// Adds one pipe read to the bytes kept; false when nothing arrived.
 		/// </summary>
-		public override byte[] RecieveBufferByCount()
+		private bool ReadPipe()
 		{
-			return RecieveBufferByCount(uint.MaxValue);
+			int length = 0;
+			byte[] bData = winUsbPort.GetCharUsbData(ref length);
+			if (bData == null || bData.Length == 0)
+				return false;
+			byte[] joined = new byte[m_byteCountRest.Length + bData.Length];
+			m_byteCountRest.CopyTo(joined, 0);
+			bData.CopyTo(joined, m_byteCountRest.Length);
+			m_byteCountRest = joined;
+			return true;
 		}
 
 		/// <summary>
-		/// At most iCount bytes of one pipe read; the rest is kept for the next call.
+		/// One pipe read, or what is left of the last ones; null when nothing arrived.
+		/// </summary>
+		public override byte[] RecieveBufferByCount()
+		{
+			if (m_byteCountRest.Length == 0)
+				ReadPipe();
+			return RecieveBufferByCount((uint)m_byteCountRest.Length);
+		}
+
+		/// <summary>
+		/// iCount bytes, reading the pipe again while fewer are kept; fewer, or null, only when the
+		/// pipe has nothing more. The rest is kept for the next call.
 		/// </summary>
 		public override byte[] RecieveBufferByCount(uint iCount)
 		{
-			if (m_byteCountRest.Length == 0)
+			while (m_byteCountRest.Length < iCount && ReadPipe())
 			{
-				int length = 0;
-				m_byteCountRest = winUsbPort.GetCharUsbData(ref length) ?? new byte[0];
 			}
 			if (m_byteCountRest.Length == 0)
 				return null;
