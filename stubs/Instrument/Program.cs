@@ -6,7 +6,8 @@
 //       opens (Mono opens "COM1" relative to the working folder), NAME.instrument the end served
 //       here. The process that opens NAME needs stubs/NullModem/bin/libptyioctl.so preloaded.
 //   Instrument.exe <model> --tcp <port> --store <folder>
-//       listens on 127.0.0.1:<port>, the endpoint the WinUSB stand-in connects to.
+//       listens on 127.0.0.1:<port>, the endpoint the WinUSB stand-in connects to. Each write
+//       of the library arrives there as one transfer, its length first.
 //
 // <model> is one of the personalities in Gauge.cs. The store folder holds the instrument's files,
 // one file each, as its records. "READY" is printed once the link is up. With --watch-stdin 1 the
@@ -77,7 +78,7 @@ namespace Instrument
 			{
 				TcpClient client = listener.AcceptTcpClient();
 				client.NoDelay = true;
-				new Thread(() => { using (client) new Link(client.GetStream()).Serve(gauge); }) { IsBackground = true }.Start();
+				new Thread(() => { using (client) new Link(client.GetStream(), true).Serve(gauge); }) { IsBackground = true }.Start();
 			}
 		}
 	}
@@ -86,7 +87,8 @@ namespace Instrument
 	/// Cuts what arrives into commands: a line ended by CR LF; a framed request, from its name to
 	/// the ETX after its STX; or, for commands sent with no terminator, whatever came before a
 	/// pause. While the gauge collects an upload, lines go to it, and the upload ends at a pause.
-	/// A binary monitor frame (LOAD, READ, DUMP, WRIT and a 4-byte address) ends at a pause.
+	/// A binary monitor frame (LOAD, READ, DUMP, WRIT and a 4-byte address) ends with its USB
+	/// transfer, or on a serial link at a pause.
 	/// </summary>
 	class Link
 	{
@@ -94,13 +96,19 @@ namespace Instrument
 		const int UploadEndPause = 1000, UploadStartPause = 30000;
 
 		readonly Stream m_stream;
+		readonly bool m_transfers;
 		readonly Queue<byte> m_input = new Queue<byte>();
 		readonly List<byte> m_pending = new List<byte>();
+		// Where each transfer ends, and how many bytes have come in and gone to m_pending, all
+		// counted from the start of the link.
+		readonly Queue<long> m_transferEnds = new Queue<long>();
+		long m_received, m_moved;
 		bool m_open = true;
 
-		public Link(Stream stream)
+		public Link(Stream stream, bool transfers = false)
 		{
 			m_stream = stream;
+			m_transfers = transfers;
 		}
 
 		public void Send(byte[] data)
@@ -117,17 +125,44 @@ namespace Instrument
 			Send(Encoding.GetEncoding(28591).GetBytes(text));
 		}
 
+		/// <summary>
+		/// The next transfer, or what has arrived on a link without transfers; null at the end.
+		/// </summary>
+		byte[] Next()
+		{
+			if (!m_transfers)
+			{
+				byte[] buffer = new byte[65536];
+				int n = m_stream.Read(buffer, 0, buffer.Length);
+				Array.Resize(ref buffer, n);
+				return n > 0 ? buffer : null;
+			}
+			byte[] length = Exactly(4);
+			return length == null ? null : Exactly(length[0] << 24 | length[1] << 16 | length[2] << 8 | length[3]);
+		}
+
+		byte[] Exactly(int count)
+		{
+			byte[] data = new byte[count];
+			for (int n = 0, read; n < count; n += read)
+				if ((read = m_stream.Read(data, n, count - n)) == 0)
+					return null;
+			return data;
+		}
+
 		void Read()
 		{
-			byte[] buffer = new byte[65536];
 			try
 			{
-				int n;
-				while ((n = m_stream.Read(buffer, 0, buffer.Length)) > 0)
+				byte[] data;
+				while ((data = Next()) != null)
 					lock (m_input)
 					{
-						for (int i = 0; i < n; i++)
-							m_input.Enqueue(buffer[i]);
+						foreach (byte b in data)
+							m_input.Enqueue(b);
+						m_received += data.Length;
+						if (m_transfers)
+							m_transferEnds.Enqueue(m_received);
 						Monitor.Pulse(m_input);
 					}
 			}
@@ -154,6 +189,7 @@ namespace Instrument
 						return;
 					if (m_input.Count > 0)
 						lastByte = DateTime.Now;
+					m_moved += m_input.Count;
 					while (m_input.Count > 0)
 						m_pending.Add(m_input.Dequeue());
 				}
@@ -166,6 +202,22 @@ namespace Instrument
 					if (gauge.Uploading && m_pending.Count == 0 && (gauge.UploadLines > 0 ? idle > UploadEndPause : idle > UploadStartPause))
 						gauge.EndUpload(this);
 				}
+			}
+		}
+
+		/// <summary>
+		/// How many of the pending bytes belong to the transfer they start with; 0 while it has not
+		/// all arrived.
+		/// </summary>
+		int TransferLength()
+		{
+			long start = m_moved - m_pending.Count;
+			lock (m_input)
+			{
+				while (m_transferEnds.Count > 0 && m_transferEnds.Peek() <= start)
+					m_transferEnds.Dequeue();
+				long end = m_transferEnds.Count > 0 ? m_transferEnds.Peek() : start;
+				return end <= m_moved ? (int)(end - start) : 0;
 			}
 		}
 
@@ -193,10 +245,11 @@ namespace Instrument
 				return false;
 			if (text.Length >= 8 && Gauge.MonitorWords.Contains(text.Substring(0, 4)))
 			{
-				if (idle <= FramePause)
+				int length = m_transfers ? TransferLength() : idle > FramePause ? m_pending.Count : 0;
+				if (length == 0)
 					return false;
-				byte[] frame = m_pending.ToArray();
-				m_pending.Clear();
+				byte[] frame = m_pending.GetRange(0, length).ToArray();
+				m_pending.RemoveRange(0, length);
 				gauge.Monitor(frame, this);
 				return true;
 			}

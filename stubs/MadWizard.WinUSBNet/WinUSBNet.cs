@@ -1,7 +1,8 @@
 // Stand-in for MadWizard.WinUSBNet, the WinUSB wrapper. There is no WinUSB and no instrument
 // here: the devices are those that the environment variable WINUSB_DEVICES names, as entries
 // "VID:PID=host:port" separated by ';', each an instrument stand-in listening on a loopback TCP
-// port. A device's pipes read and write that connection.
+// port. A device's pipes read and write that connection. Each Write is one transfer, as on USB:
+// it goes out as its length (4 bytes, high byte first) and then its bytes.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -45,7 +46,11 @@ namespace MadWizard.WinUSBNet
 			try
 			{
 				m_stream.WriteTimeout = Policy.PipeTransferTimeout > 0 ? Policy.PipeTransferTimeout : System.Threading.Timeout.Infinite;
-				m_stream.Write(buffer, 0, buffer.Length);
+				byte[] transfer = new byte[4 + buffer.Length];
+				for (int i = 0; i < 4; i++)
+					transfer[i] = (byte)(buffer.Length >> (24 - 8 * i));
+				buffer.CopyTo(transfer, 4);
+				m_stream.Write(transfer, 0, transfer.Length);
 			}
 			catch (Exception e) { throw new USBException("Failed to write to pipe.", e); }
 		}

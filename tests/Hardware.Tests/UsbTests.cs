@@ -94,15 +94,25 @@ namespace Hardware.Tests
 		}
 
 		[Fact]
-		public void ExportAFile()
+		public void ExportAFileLargerThanOnePipeRead()
 		{
-			string[] records = File.ReadAllLines(Path.Combine(m_usb.Store38, "SURVEY1"));
-			m_usb.Gauge38.ExportThicknessGageFileToCsv("SURVEY1");
-			List<string> lines = new List<string>();
-			do
-				lines.Add(m_usb.Gauge38.ReadFileLine());
-			while (!m_usb.Gauge38.UploadCompleted);
-			Assert.Equal(records.Select(r => r + "\r\n"), lines.Take(records.Length));
+			string[] records = File.ReadAllLines(Path.Combine(m_usb.Store38, "SURVEY1"))
+				.Concat(Enumerable.Range(1, 300).Select(i => ("TH0" + i).PadRight(40))).ToArray();
+			string path = Path.Combine(m_usb.Store38, "LONG1");
+			File.WriteAllLines(path, records);
+			try
+			{
+				m_usb.Gauge38.ExportThicknessGageFileToCsv("LONG1");
+				List<string> lines = new List<string>();
+				do
+					lines.Add(m_usb.Gauge38.ReadFileLine());
+				while (!m_usb.Gauge38.UploadCompleted);
+				Assert.Equal(records.Select(r => r + "\r\n"), lines.Take(records.Length));
+			}
+			finally
+			{
+				File.Delete(path);
+			}
 		}
 
 		[Fact]
@@ -150,12 +160,14 @@ namespace Hardware.Tests
 			m_usb.Mg2.SendMG2File(path, false);
 			Stand.WaitUpload(m_usb.Mg2);
 			Assert.True(m_usb.Mg2.UploadRet);
-			Assert.True(m_usb.Mg2.SendMonitorCommands("WRIT 210001 ABCD"));
+			// 28 words make a 64-byte packet, which goes out as two writes.
+			string words = string.Join(" ", Enumerable.Range(1, 28).Select(i => (0xA100 + i).ToString("X4")));
+			Assert.True(m_usb.Mg2.SendMonitorCommands("WRIT 210001 " + words));
 			Thread.Sleep(200);
 			m_usb.Mg2.Clear();
-			Assert.True(m_usb.Mg2.SendMonitorCommands("READ 210001"));
+			Assert.True(m_usb.Mg2.SendMonitorCommands("DUMP 210001 1C"));
 			Thread.Sleep(200);
-			Assert.Contains("READ 00210001 ABCD", m_usb.Mg2.GetReceiveBuffer());
+			Assert.Contains("DUMP 00210001 " + words, m_usb.Mg2.GetReceiveBuffer());
 		}
 
 		[Fact]
