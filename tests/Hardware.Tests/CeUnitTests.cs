@@ -1,7 +1,17 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
+using System.Xml;
+using System.Xml.Serialization;
 using Hardware;
+using LormeFen;
+using Remoting;
 using Xunit;
 
 namespace Hardware.Tests
@@ -176,6 +186,113 @@ namespace Hardware.Tests
 				Thread.Sleep(100);
 			Assert.Equal(@"\Windows\EpochLT.exe -remote", File.ReadAllText(processes).Trim());
 			Assert.True(File.Exists(scanning));
+		}
+
+		sealed class CountedServer : Server
+		{
+			public CountedServer(int port) : base(port, "test", "attr")
+			{
+			}
+
+			public int Sockets
+			{
+				get { return sockCount; }
+			}
+		}
+
+		static void WaitFor(Func<bool> condition)
+		{
+			for (int i = 0; i < 50 && !condition(); i++)
+				Thread.Sleep(100);
+		}
+
+		static void Write(NetworkStream stream, string text)
+		{
+			byte[] bytes = Encoding.UTF8.GetBytes(text);
+			stream.Write(bytes, 0, bytes.Length);
+		}
+
+		[Fact]
+		public void ServerTakesEachClientAndEachMessage()
+		{
+			TcpListener holder = new TcpListener(IPAddress.Any, 0);
+			holder.Start();
+			int port = ((IPEndPoint)holder.LocalEndpoint).Port;
+			CountedServer server = new CountedServer(port);
+			Assert.False(server.Start());
+			holder.Stop();
+			Assert.True(server.Start());
+
+			List<string> messages = new List<string>();
+			server.Notify += (command, data) =>
+			{
+				if (command == NotifyCommand.ReceivedData)
+					lock (messages) messages.Add(((StateObject)data).sb.ToString());
+			};
+			using (TcpClient first = new TcpClient("127.0.0.1", port))
+			{
+				TcpClient second = new TcpClient("127.0.0.1", port);
+				WaitFor(() => server.Sockets == 2);
+				Assert.Equal(2, server.Sockets);
+
+				Write(second.GetStream(), "one<data_end>tw");
+				WaitFor(() => messages.Count == 1);
+				Write(second.GetStream(), "o<data_end>three<data_end>");
+				WaitFor(() => messages.Count == 3);
+				Assert.Equal(new[] { "one", "two", "three" }, messages);
+
+				second.Close();
+				WaitFor(() => server.Sockets == 1);
+				Assert.Equal(1, server.Sockets);
+			}
+		}
+
+		[Fact]
+		public void ARequestTakesOnlyItsOwnReply()
+		{
+			LormeFen.LormeFen client = Comm.PanCom ?? (Comm.PanCom = new LormeFen.LormeFen());
+			string unitClient = Environment.GetEnvironmentVariable("CE_UNIT_CLIENT");
+			// The test plays the unit's remoting client itself.
+			Environment.SetEnvironmentVariable("CE_UNIT_CLIENT", "true");
+			try
+			{
+				Assert.True(client.Init());
+				using (TcpClient unit = new TcpClient("127.0.0.1", 20248))
+				{
+					NetworkStream stream = unit.GetStream();
+					stream.ReadTimeout = 5000;
+					StringBuilder received = new StringBuilder();
+					Func<string> next = () =>
+					{
+						byte[] buffer = new byte[4096];
+						while (received.ToString().IndexOf("<data_end>") < 0)
+							received.Append(Encoding.UTF8.GetString(buffer, 0, stream.Read(buffer, 0, buffer.Length)));
+						string message = received.ToString().Substring(0, received.ToString().IndexOf("<data_end>"));
+						received.Remove(0, message.Length + "<data_end>".Length);
+						return message;
+					};
+					Func<cMethod, string> reply = method =>
+					{
+						StringWriter text = new StringWriter();
+						using (XmlWriter writer = XmlWriter.Create(text, new XmlWriterSettings { OmitXmlDeclaration = true }))
+							new XmlSerializer(typeof(cMethod)).Serialize(writer, method);
+						return text + "<data_end>";
+					};
+					Assert.Contains("cmd_Discover", next());
+					Write(stream, reply(new cMethod { eReomtingCMD = RemotingCMD.cmd_Discover, oValue = "EPOCH XT" }));
+					Thread.Sleep(500);
+
+					Task<bool> set = Task.Run(() => client.SetValue("param_Gain", "5"));
+					Assert.Contains("param_Gain", next());
+					Write(stream, reply(new cMethod { strParamType = "param_Range", eReomtingCMD = RemotingCMD.cmd_SetValue, oValue = "True" }));
+					Assert.False(set.Result);
+				}
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("CE_UNIT_CLIENT", unitClient);
+				client.Stop();
+			}
 		}
 
 		[Fact]

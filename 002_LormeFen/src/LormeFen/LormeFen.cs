@@ -401,8 +401,9 @@ namespace LormeFen
 
         /// <summary>
         /// Starts the local socket server on port 20248 and asks the device to start its remoting
-        /// client, which then connects back. Returns false only when the device could not be
-        /// reached within 5 s; the server is then stopped again.
+        /// client, which then connects back. Returns false when the port could not be listened
+        /// on, or when the device could not be reached within 5 s; the server is then stopped
+        /// again.
         /// </summary>
         public bool Init()
         {            
@@ -419,7 +420,8 @@ namespace LormeFen
                 }
                 else
                 {
-                    serv.Start();                        
+                    if (!serv.Start())
+                        return false;
                     _asyncEvent.Reset();
 
                     // -1 means the RAPI connection did not complete. Any other result, even an
@@ -435,7 +437,8 @@ namespace LormeFen
             {
                 // A repeated Init restarts the existing server without attaching the handler
                 // again, which would deliver each notification twice.
-                serv.Start();                
+                if (!serv.Start())
+                    return false;
                 _asyncEvent.Reset();
                 if (Invoke(@"\windows\panrapi.dll", "PANStartRemotingClient", pData) == -1)
                 {
@@ -518,6 +521,8 @@ namespace LormeFen
                     bStatus = _asyncEvent.WaitOne(nTimeout, false);
                     if (bStatus)
                     {
+                        // True needs a matching reply; a reply to another request gives false.
+                        bStatus = false;
                         NotifyCommand n_Command = command;
                         if (n_Command == NotifyCommand.ReceivedData)
                         {
@@ -569,6 +574,8 @@ namespace LormeFen
                     bStatus = _asyncEvent.WaitOne(2000, false);
                     if (bStatus)
                     {
+                        // True needs a matching reply; a reply to another request gives false.
+                        bStatus = false;
                         NotifyCommand n_Command = command;
                         if (n_Command == NotifyCommand.ReceivedData)
                         {
@@ -940,6 +947,8 @@ namespace LormeFen
                     bStatus = _asyncEvent.WaitOne(1000, false);
                     if (bStatus)
                     {
+                        // True needs a matching reply; a reply to another request gives false.
+                        bStatus = false;
                         NotifyCommand n_Command = command;
                         if (n_Command == NotifyCommand.ReceivedData)
                         {
@@ -990,6 +999,8 @@ namespace LormeFen
                     bStatus = _asyncEvent.WaitOne(5000, false);
                     if (bStatus)
                     {
+                        // True needs a matching reply; a reply to another request gives false.
+                        bStatus = false;
                         NotifyCommand n_Command = command;
                         if (n_Command == NotifyCommand.ReceivedData)
                         {
@@ -1040,6 +1051,8 @@ namespace LormeFen
                     bStatus = _asyncEvent.WaitOne(5000, false);
                     if (bStatus)
                     {
+                        // True needs a matching reply; a reply to another request gives false.
+                        bStatus = false;
                         NotifyCommand n_Command = command;
                         if (n_Command == NotifyCommand.ReceivedData)
                         {

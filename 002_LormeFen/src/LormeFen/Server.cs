@@ -71,13 +71,17 @@ namespace LormeFen
             }
         }
 
-        public void Start()
+        /// <summary>
+        /// Returns false when the port could not be bound or listened on.
+        /// </summary>
+        public bool Start()
         {
             this.ShuttingDown = false;
             for (int num = 0; num < numThreads; ++num)
                 this.threadEnd[num] = new AutoResetEvent(false);
-            this.StartListening();
+            bool bListening = this.StartListening();
             this._asyncEvent.Reset();
+            return bListening;
         }
 
         private void CheckSockets(object eventState)
@@ -140,7 +144,7 @@ namespace LormeFen
             this._disconnecting = false;
         }
 
-        private void StartListening()
+        private bool StartListening()
         {
             IPEndPoint localEP = new IPEndPoint(IPAddress.Any, this.portNumber);
             if (this.listener == null)
@@ -157,7 +161,9 @@ namespace LormeFen
             catch (Exception)
             {
                 this.threadEnd[0].Set();
+                return false;
             }
+            return true;
         }
 
         private void AcceptCallback(IAsyncResult ar)
@@ -165,6 +171,8 @@ namespace LormeFen
             this.allDone.Set();
             Socket asyncState = (Socket)ar.AsyncState;
             this.handler = asyncState.EndAccept(ar);
+            // The next client is accepted in turn.
+            asyncState.BeginAccept(new AsyncCallback(this.AcceptCallback), (object)asyncState);
             StateObject state = new StateObject();
             state.workSocket = this.handler;
             state.TimeStamp = DateTime.Now;
@@ -213,19 +221,29 @@ namespace LormeFen
 
                     str1 = asyncState.sb.ToString();
                     int num2;
-                    if ((num2 = str1.LastIndexOf(str2)) != -1)
+                    if ((num2 = str1.IndexOf(str2)) != -1)
                     {
-                        asyncState.TimeStamp = DateTime.Now;
-                        asyncState.sb.Remove(num2, str2.Length);
-                        this.RaiseNotifyEvent(NotifyCommand.ReceivedData, (object)asyncState);
+                        // Each complete message is handed on by itself, and the start of the next
+                        // one stays in sb for the following read.
+                        do
+                        {
+                            asyncState.TimeStamp = DateTime.Now;
+                            asyncState.sb.Length = num2;
+                            this.RaiseNotifyEvent(NotifyCommand.ReceivedData, (object)asyncState);
 
-                        asyncState.sb.Length = 0;
+                            str1 = str1.Substring(num2 + str2.Length);
+                            asyncState.sb.Length = 0;
+                            asyncState.sb.Append(str1);
+                        } while ((num2 = str1.IndexOf(str2)) != -1);
 
                         workSocket.BeginReceive(asyncState.buffer, 0, StateObject.BufferSize, SocketFlags.None, new AsyncCallback(this.ReadCallback), (object)asyncState);
                     }
                     else
                         workSocket.BeginReceive(asyncState.buffer, 0, StateObject.BufferSize, SocketFlags.None, new AsyncCallback(this.ReadCallback), (object)asyncState);
                 }
+                else
+                    // The client closed the connection.
+                    this.RemoveSocket(asyncState);
             }
             catch (SocketException ex)
             {
