@@ -552,7 +552,7 @@ namespace CEAdapter
                     CloseDatatloggerConnection();
                     break;
                 case "FILEREADINGS":
-                    if (OpenDataloggerConnection()) this.ReadAllSurveyReadings(arSplit[1]);
+                    if (OpenDataloggerConnection()) iSuccess = this.ReadAllSurveyReadings(arSplit[1]);
                     CloseDatatloggerConnection();
                     break;
                 case "FILEWRITE":
@@ -579,7 +579,7 @@ namespace CEAdapter
                     break;
                 case "FILEDELETE":
                     OpenDataloggerConnection();
-                    DeleteFile(arSplit[1]);
+                    iSuccess = DeleteFile(arSplit[1]);
                     CloseDatatloggerConnection();
                     break;
                 case "OEM":
@@ -613,7 +613,7 @@ namespace CEAdapter
                     iSuccess = ReadMeasurementSchemeTable();
                     break;
                 case "MEASSCHEMEDELETE":
-                    DeleteMeasurementScheme(arSplit[1]);
+                    iSuccess = DeleteMeasurementScheme(arSplit[1]);
                     break;
                 default:
                     iSuccess = false;
@@ -2488,7 +2488,7 @@ namespace CEAdapter
             {
                 StringBuilder strData = new StringBuilder();
                 strData.Append("INSERT INTO General (SplashScreenField1, SplashScreenField2, SplashScreenField3, SplashScreenField4, SplashScreenField5) VALUES (?, ?, ?, ?, ?)");
-                SqlCeCommand cmd = new SqlCeCommand(strData.ToString(), m_DataloggerConnection);
+                SqlCeCommand cmd = new SqlCeCommand(strData.ToString(), m_ParameterConnection);
                 cmd.Prepare();
 
                 cmd.Parameters.Add("@SplashScreenField1", SqlDbType.NVarChar, 40, "SplashScreenField1");
@@ -2981,10 +2981,13 @@ namespace CEAdapter
                     bSuccess = iRows > 0;
 
                     // Keys above the deleted one are shifted down by one so they stay contiguous;
-                    // if the description is not found, iKey is -1 and every key is shifted.
-                    m_strSql = string.Format("UPDATE MeasScheme SET MeasSchemeKey = MeasSchemeKey - 1 WHERE (MeasSchemeKey > {0})", iKey);
-                    SqlCeCommand cmd1 = new SqlCeCommand(m_strSql, m_ParameterConnection);
-                    iRows = cmd1.ExecuteNonQuery();
+                    // nothing is shifted when the description was not found.
+                    if (bSuccess)
+                    {
+                        m_strSql = string.Format("UPDATE MeasScheme SET MeasSchemeKey = MeasSchemeKey - 1 WHERE (MeasSchemeKey > {0})", iKey);
+                        SqlCeCommand cmd1 = new SqlCeCommand(m_strSql, m_ParameterConnection);
+                        iRows = cmd1.ExecuteNonQuery();
+                    }
                 }
                 CloseParameterConnection();
             }
@@ -3353,6 +3356,7 @@ namespace CEAdapter
                             strSql += "WHERE (Reading.SurveyKey = " + iSurveyKey.ToString() + ")";
                             break;
                         case 2:
+                        default:
                             m_strtable = "Settings";
                             strSql = "SELECT COUNT(Settings.ReadingKey) FROM Reading INNER JOIN ";
                             strSql += "Settings ON Reading.ReadingKey = Settings.ReadingKey ";
@@ -3476,7 +3480,8 @@ namespace CEAdapter
             try
             {
                 int iKey = GetSurveyKey(strSurvey);
-                bSuccess = DeleteSurveyCriteria(iKey);
+                // A name that is not found gives -1, which must not reach the delete-all branch.
+                bSuccess = iKey > 0 && DeleteSurveyCriteria(iKey);
             }
             catch
             {
@@ -3759,7 +3764,7 @@ namespace CEAdapter
                                 iResult1 = UpdateElevationPointsTable(iCriteriaKey, dtSurveyElevationPoints);
                                 iResult2 = WriteSurveyReadingTables(htFile, iKey);
                             }
-                            bRet = true;
+                            bRet = (iCriteriaKey > 0) && (iResult2 >= 0);
 
                         }
                         else
@@ -3843,6 +3848,7 @@ namespace CEAdapter
                     {
                         // ROLLBACK DUE TO PROBLEM SAVING READINGS
                         DeleteSurveyCriteria(iKey);
+                        bRet = false;
                     }
                 }
                 else
