@@ -64,6 +64,7 @@ namespace Hardware.Tests
 				CGageVersionInfo version = device.ReadDeviceVersion();
 				Assert.Equal(3, version.Major);
 				Assert.Equal(21, version.Minor);
+				Assert.False(version.IsVersionAllowed(4, 0, 0, 0, ""));
 			}
 		}
 

@@ -221,8 +221,9 @@ namespace Hardware
 		{
 			bool bRet = false;
 
-            int _v1 = m_nMajor * 1000 + m_nMinor * 100 + m_nBuild * 10 + m_nRevision;
-            int _v2 = nMajor * 1000 + nMinor * 100 + nBuild * 10 + nRevision;
+            // Two decimal digits a field, so a minor number such as 23 stays below the major.
+            int _v1 = m_nMajor * 1000000 + m_nMinor * 10000 + m_nBuild * 100 + m_nRevision;
+            int _v2 = nMajor * 1000000 + nMinor * 10000 + nBuild * 100 + nRevision;
 
             if (_v1 > _v2)
             {

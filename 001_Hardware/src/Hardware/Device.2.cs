@@ -211,7 +211,7 @@ namespace Hardware
 						bInitialized = true;
 						break;
 					}
-					if (iGageInfo >= 0)
+					if (iGageInfo >= 0 && iInGageInfo > 0)
 					{
 						m_strDeviceName = strReceive.Substring(iInGageInfo + 3, 12).Trim();
 						if (m_strDeviceName == "35HPDL") m_strDeviceName = "35DLHP";
@@ -422,7 +422,7 @@ namespace Hardware
 						if(strReceive.Length>38+iInGageInfo)
 							strBackLite = strReceive.Substring(iInGageInfo+38,1);
 					}
-					if (iGageInfo >= 0)
+					if (iGageInfo >= 0 && iInGageInfo > 0)
 					{
 						m_strDeviceName = strReceive.Substring(iInGageInfo + 3, 12).Trim();
 						if (m_strDeviceName == "35HPDL") m_strDeviceName = "35DLHP";

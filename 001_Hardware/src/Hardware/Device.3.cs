@@ -161,6 +161,7 @@ namespace Hardware
                 strE += e.Message;
                 strE += " Line: ";
                 strE += e.Source;
+                m_error = DeviceErrorFlag.ERROR_OPEN_PORT;
             }
 
         }
@@ -627,11 +628,10 @@ namespace Hardware
                     int iAmInMG2 = strTemp.IndexOf(strDevice, 0, strTemp.Length);
 
                     // Only odd passes can succeed, and only when the reply starts with the "TYPE"
-                    // echo. The check on strDevice always holds, because strDevice is the literal
-                    // "27MG".
+                    // echo and names the 27MG.
                     if (strTemp.Length > 4 && totalCount % 2 != 0 && strTemp.IndexOf("TYPE", 0) == 0)
                     {
-                        if (strDevice.IndexOf("27MG") >= 0)
+                        if (iAmInMG2 >= 0)
                         {
                             m_strDeviceName = "27MG";
                             ret = true;
@@ -862,7 +862,7 @@ namespace Hardware
                     // become the device name. The method returns true but leaves ERROR_INIT_DEVICE
                     // set, so callers must check m_error as well as the return value. Example: a
                     // reply "TYPE38..." gives the name "38".
-                    if ( strTemp.Length > 4 && totalCount % 2 != 0 && strTemp.IndexOf( "TYPE", 0 ) == 0 )
+                    if ( strTemp.Length > 5 && totalCount % 2 != 0 && strTemp.IndexOf( "TYPE", 0 ) == 0 )
                     {
                         m_strDeviceName = strTemp.Substring(4, 2);
 

@@ -532,6 +532,7 @@ namespace Hardware
                 eMsg += exc.Message;
                 eMsg += " Line: ";
                 eMsg += exc.Source;
+                m_error = DeviceErrorFlag.ERROR_INIT_DEVICE;
                 return false;
             }
 

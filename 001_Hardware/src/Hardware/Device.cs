@@ -574,7 +574,7 @@ namespace Hardware
                     }
                     else
                     {
-                        if (strTemp.Length > 4)
+                        if (strTemp.Length > 5)
                         {
                             // The TYPE fallback fires only on odd passes and only when the reply
                             // starts with "TYPE". The name is taken from the two characters after
@@ -669,7 +669,7 @@ namespace Hardware
                     }
                     else
                     {
-                        if (strTemp.Length > 4)
+                        if (strTemp.Length > 5)
                         {
                             if (((i % 2) != 0) && (strTemp.IndexOf("TYPE", 0) == 0))
                             {
@@ -756,7 +756,7 @@ namespace Hardware
                     }
                     else
                     {
-                        if (strTemp.Length > 4)
+                        if (strTemp.Length > 5)
                         {
                             if (((i % 2) != 0) && (strTemp.IndexOf("TYPE", 0) == 0))
                             {
@@ -849,7 +849,7 @@ namespace Hardware
                     }
                     else
                     {
-                        if (strTemp.Length > 4)
+                        if (strTemp.Length > 5)
                         {
                             if (((i % 2) != 0) && (strTemp.IndexOf("TYPE", 0) == 0))
                             {
@@ -1165,10 +1165,10 @@ namespace Hardware
                         bOK = true;
                         break;
                     }
-                    else if (iPos >= 0)
+                    else if (iPos >= 0 && iStart > 0)
                     {
-                        // The name comes from the 12 characters after "GI0". This branch relies on
-                        // "GI0" being present in a reply that matched strType.
+                        // The name comes from the 12 characters after "GI0"; a reply without it
+                        // goes on to the TYPE fallback.
                         m_strDeviceName = temp.Substring(iStart + 3, 12).Trim();
                         if (m_strDeviceName == "35HPDL")
                             m_strDeviceName = "35DLHP";
