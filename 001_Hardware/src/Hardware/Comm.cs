@@ -276,12 +276,16 @@ namespace Hardware
 					nStart = 0;
 				for (int i = (int)iEnd - 1; i >= nStart; i--)
 				{
-					// On a mismatch the match restarts without rechecking this byte, so patterns
-					// with repeated characters can miss an overlapping match.
+					// On a mismatch the match restarts, and this byte is checked again as the
+					// marker's last character.
 					if (bArray[i] == str[nPos])
 						nPos--;
 					else
+					{
 						nPos = nLength - 1;
+						if (bArray[i] == str[nPos])
+							nPos--;
+					}
 					if (nPos == -1)
 						return true;
 				}

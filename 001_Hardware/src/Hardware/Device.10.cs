@@ -209,10 +209,8 @@ namespace Hardware
             string strRet = "";
             string strOKEnd = "OK";
             deviceCommPointer.m_strEndRec = strOKEnd;
-            // PeekChar returns -1 at end of stream. It also returns 0 when the next byte is zero,
-            // so a record that begins with a zero byte ends the upload early. It can throw if the
-            // bytes do not decode as a character.
-            while (br.PeekChar() > 0)
+            // The records are raw bytes, so the loop runs to the end of the stream by position.
+            while (br.BaseStream.Position < br.BaseStream.Length)
             {
                 byte[] ar = br.ReadBytes(82);
                 if (!deviceCommPointer.SendByte(ar, ar.Length))
@@ -279,6 +277,8 @@ namespace Hardware
                 {
                     if (!deviceCommPointer.Send(strInformationList[i]))
                     {                        
+                        m_error = DeviceErrorFlag.ERROR_WRITING;
+                        bRet = false;
                         break;
                     }
                     iLength += strInformationList[i].Length;
@@ -354,8 +354,8 @@ namespace Hardware
             // is known.
             deviceCommPointer.TimeOut = iSaveTimeOut;
             deviceCommPointer.ReadingRetray = iSaveRetry;
-            m_bUploadCompleted = true;
             m_UploadRet = bRet;
+            m_bUploadCompleted = true;
             return bRet;
         }
 
@@ -424,9 +424,11 @@ namespace Hardware
                             iFailCount++;
                         }
                     } while (!bSendRet && sendCount < iForceWrite);
-                    // The upload stops once the send counter reaches iForceWrite.
-                    if (sendCount == iForceWrite)
+                    // The upload stops when all iForceWrite attempts failed.
+                    if (!bSendRet)
                     {
+                        m_error = DeviceErrorFlag.ERROR_WRITING;
+                        bRet = false;
                         break;
                     }
                     iLength += strInformationList[i].Length;
@@ -512,8 +514,8 @@ namespace Hardware
             Clear38Port();
             deviceCommPointer.TimeOut = iSaveTimeOut;
             deviceCommPointer.ReadingRetray = iSaveRetry;
-            m_bUploadCompleted = true;
             m_UploadRet = bRet;
+            m_bUploadCompleted = true;
 
             return bRet;
         }
@@ -567,6 +569,7 @@ namespace Hardware
                 if (strRet.IndexOf("ER:") >= 0)
                 {
                     m_error = DeviceErrorFlag.ERROR_WRITING;
+                    bRet = false;
                     break;
                 }
             }
@@ -574,8 +577,8 @@ namespace Hardware
             deviceCommPointer.ReadingRetray = iSaveRetry;
             deviceCommPointer.TimeOut = iSaveTimeOut;
             deviceCommPointer.ReadingRetray = iSaveRetry;
-            m_bUploadCompleted = true;
             m_UploadRet = bRet;
+            m_bUploadCompleted = true;
             return bRet;
         }
 
@@ -669,6 +672,7 @@ namespace Hardware
                         }
                         if (WaitResponseMG2() == false)
                         {
+                            fs.Close();
                             UploadRet = false;
                             m_bUploadCompleted = true;
                             Clear();
@@ -691,6 +695,7 @@ namespace Hardware
                             Thread.Sleep(2000);
                             if (WaitResponseMG2() == false)
                             {
+                                fs.Close();
                                 UploadRet = false;
                                 m_bUploadCompleted = true;
                                 Clear();
@@ -702,6 +707,7 @@ namespace Hardware
                         {
                             if (WaitResponseMG2Last() == false)
                             {
+                                fs.Close();
                                 UploadRet = false;
                                 m_bUploadCompleted = true;
                                 Clear();
@@ -734,6 +740,7 @@ namespace Hardware
                                 deviceCommPointer.SendByte(arBuffer, iReadLength - iSyncByte + 8);
                                 if (WaitResponseMG2() == false)
                                 {
+                                    fs.Close();
                                     UploadRet = false;
                                     m_bUploadCompleted = true;
                                     Clear();
@@ -757,6 +764,7 @@ namespace Hardware
                             // and the completion flag set.
                             if (WaitResponseMG2() == false)
                             {
+                                fs.Close();
                                 UploadRet = false;
                                 m_bUploadCompleted = true;
                                 Clear();
@@ -776,6 +784,7 @@ namespace Hardware
                             Thread.Sleep(2000);
                             if (WaitResponseMG2() == false)
                             {
+                                fs.Close();
                                 UploadRet = false;
                                 m_bUploadCompleted = true;
                                 Clear();
@@ -787,6 +796,7 @@ namespace Hardware
                         {
                             if (WaitResponseMG2Last() == false)
                             {
+                                fs.Close();
                                 UploadRet = false;
                                 m_bUploadCompleted = true;
                                 Clear();

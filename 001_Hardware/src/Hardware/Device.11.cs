@@ -133,6 +133,7 @@ namespace Hardware
 
                         if (!WaitResponseEPLTColor())
                         {
+                            sourceFile.Close();
                             UploadRet = false;
                             m_bUploadCompleted = true;
                             Clear();
@@ -156,6 +157,7 @@ namespace Hardware
 
                         if (!WaitResponseEPLTColorLast())
                         {
+                            sourceFile.Close();
                             UploadRet = false;
                             m_bUploadCompleted = true;
                             Clear();
@@ -193,6 +195,7 @@ namespace Hardware
 
                             if (!WaitResponseEPLTColor())
                             {
+                                sourceFile.Close();
                                 UploadRet = false;
                                 m_bUploadCompleted = true;
                                 Clear();
@@ -216,6 +219,7 @@ namespace Hardware
 
                         if (!WaitResponseEPLTColorLast())
                         {
+                            sourceFile.Close();
                             UploadRet = false;
                             m_bUploadCompleted = true;
                             Clear();
@@ -738,12 +742,12 @@ namespace Hardware
             Regex regex = new Regex("\r\n");
             string[] aStr = regex.Split(strData);
 
-            // The timeout is set to 200 before it is saved, so the value restored afterwards is
-            // 200, not the caller's value. When the port is closed, no restore happens.
+            // The caller's timeout is saved before it is set to 200, and restored after the reply
+            // is read. When the port is closed, no restore happens.
+            int iOldTimeOut = deviceCommPointer.TimeOut;
             deviceCommPointer.TimeOut = 200;
             if (deviceCommPointer.IsOpen)
             {
-                int iOldTimeOut = deviceCommPointer.TimeOut;
                 deviceCommPointer.TimeOut = 50;
 
                 deviceCommPointer.RxDataUpdate("");

@@ -362,8 +362,8 @@ namespace Hardware
 		}
 
 		/// <summary>
-		/// The profile is only used to build an XmlProfile. Config() is called the same way as in
-		/// the overload without a profile, and non-RS232 links still return true untouched.
+		/// The link's settings are read from and saved to the given profile. Non-RS232 links still
+		/// return true untouched.
 		/// </summary>
 		public bool ConfigComm(string strProfile)
 		{
@@ -371,6 +371,7 @@ namespace Hardware
 			if ( m_eCommType == MellaRa.DeviceCommType.RS232 )
 			{
 				XmlProfile pro = new XmlProfile( strProfile );
+				deviceCommPointer.ConfigFileName = pro.Name;
 				bRet = deviceCommPointer.Config();
 			}
 			return bRet;

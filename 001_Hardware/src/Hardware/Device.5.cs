@@ -59,7 +59,7 @@ namespace Hardware
             		//if enough memory
             		if( nSizeBuff >= m_nFileSize )
             		{
-            			FileStream fs = new FileStream(m_strUploadFile,FileMode.Open);
+            			FileStream fs = new FileStream(m_strUploadFile,FileMode.Open,FileAccess.Read);
             		BinaryReader br = new BinaryReader(fs);
             		
             		// Epoch 4 family files are sent in binary through the BinaryReader; the other
@@ -700,9 +700,8 @@ namespace Hardware
 						// seconds after it before the rest is sent.
 						bool bWaitForInit = (strCmds[0].IndexOf("FILEWRITE=") >= 0);
 												
-						// Set before the loop so that a failed send stops the loop but still
-						// returns true, and a data string with no "\r\n" sends nothing and returns
-						// true.
+						// Set before the loop so that a data string with no "\r\n" sends nothing and
+						// returns true; a failed send stops the loop and returns false.
 						bRet = true;//put at here avoid return false when sonthe buffer size is 0;
 						
 						// The last piece after the split is skipped, so a command is only sent
@@ -711,6 +710,7 @@ namespace Hardware
 						{
 							if( deviceCommPointer.Send( strCmds[ i ] ) == false )
 							{
+								bRet = false;
 								break;
 							}
 							

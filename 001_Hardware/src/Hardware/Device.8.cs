@@ -49,7 +49,7 @@ namespace Hardware
 				string strStat = deviceCommPointer.GetStatus();
 			}
 			else
-				return 0;
+				return -1;
 
 			if (strRead.Length == 0)
 			{

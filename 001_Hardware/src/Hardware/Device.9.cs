@@ -332,11 +332,12 @@ namespace Hardware
                 {
                     deviceCommPointer.RxDataUpdate("");
                     deviceCommPointer.Clear();
-                    deviceCommPointer.SendRequest("MEASSCHEMES?");
+                    bool bRead = deviceCommPointer.SendRequest("MEASSCHEMES?");
                     Thread.Sleep(100);
                     deviceCommPointer.m_strEndRec = m_strOK;
                     htMeasScheme = deviceCommPointer.RxHtBuffer();
-                    m_error = Device.DeviceErrorFlag.ERROR_OPEN_FILE;
+                    if (!bRead)
+                        m_error = Device.DeviceErrorFlag.ERROR_OPEN_FILE;
                 }
             }
             return htMeasScheme;
@@ -981,6 +982,7 @@ namespace Hardware
                                     {
                                         m_error = DeviceErrorFlag.ERROR_WRITING;
                                         bReturn = false;
+                                        deviceCommPointer.TimeOut = iOldTimeOut;
                                         break;
                                     }
                                 }

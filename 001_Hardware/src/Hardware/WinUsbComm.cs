@@ -273,16 +273,17 @@ namespace Hardware
 			try
 			{
 				string strBuffer = m_strRxData;
+				// Bytes already held from an earlier receive are kept, as RxBuffer keeps its text.
+				byte[] byteEarlier = m_RxByteData;
 				
 				Clear();
 
 				ReadBuffer(strBuffer);
 
-				// Holds only the bytes from this read, because Clear reset m_RxByteData before
-				// ReadBuffer ran.
-				byteBuffer = new byte[m_RxByteData.Length];
+				byteBuffer = new byte[byteEarlier.Length + m_RxByteData.Length];
 
-				System.Array.Copy(m_RxByteData,0,byteBuffer,0,m_RxByteData.Length);
+				System.Array.Copy(byteEarlier,0,byteBuffer,0,byteEarlier.Length);
+				System.Array.Copy(m_RxByteData,0,byteBuffer,byteEarlier.Length,m_RxByteData.Length);
 
 				Clear();
 
