@@ -180,6 +180,11 @@ namespace Hardware.Tests
 			Assert.StartsWith("<?xml version=\"1.0\" encoding=\"windows-1251\"?>", saved);
 			Assert.Equal("WELD1___.4CL", saved.Substring(174, 12));
 			Assert.EndsWith("</EPOCH4>" + new string(' ', 50) + "\r\n", saved);
+
+			saver.strDevLanguage = "JAPANESE";
+			folder = Directory.CreateDirectory(Path.Combine(m_epochs.Folder, "japanese")).FullName;
+			bytes = saver.WritetoPCByte("WELD1", "", folder, ref download);
+			Assert.StartsWith("<?xml version=\"1.0\" encoding=\"shift-jis\"?>", File.ReadAllText(bytes));
 		}
 
 		[Fact]

@@ -326,7 +326,7 @@ namespace Hardware
     }
     else
     {
-     // Unlike the other branch, existing devices are cleared without being closed first.
+     CloseDevices() ;
      m_arDevices.Clear() ;
 
      DevicesInfo devInfo = new DevicesInfo() ;
@@ -587,9 +587,9 @@ namespace Hardware
          saveFileDialog.Title =  "File already Exists, Please rename it.";
          saveFileDialog.AddExtension = true ;
          saveFileDialog.Filter = "EPOCH 4 Seies Collected Files (*.4CL)| *.4CL" ;
-         // If the dialog is cancelled, FileName keeps the preset path and the existing file is
-         // overwritten.
-         saveFileDialog.ShowDialog() ;
+         // If the dialog is cancelled, nothing is written and null is returned.
+         if (saveFileDialog.ShowDialog() != DialogResult.OK)
+           return null;
          string fname = saveFileDialog.FileName;
          if(fname != "")
          {
@@ -675,7 +675,8 @@ namespace Hardware
          saveFileDialog.Title = "File already Exists, Please rename it.";
          saveFileDialog.AddExtension = true;
          saveFileDialog.Filter = "EPOCH 4 Seies Collected Files (*.4CL)| *.4CL";
-         saveFileDialog.ShowDialog();
+         if (saveFileDialog.ShowDialog() != DialogResult.OK)
+           return null;
          string fname = saveFileDialog.FileName;
          if (fname != "")
          {
@@ -701,9 +702,9 @@ namespace Hardware
        BinaryWriter TestWriter = new BinaryWriter(TestFile);
 
        string strXmlLine ;
-       // Only a match beyond position 0 counts, so a value that starts with "JAPANESE" gets
-       // windows-1251. strDevLanguage must not be null.
-       if (strDevLanguage.IndexOf("JAPANESE", 0) > 0)
+       // A value that contains "JAPANESE" anywhere gets shift-jis. strDevLanguage must not be
+       // null.
+       if (strDevLanguage.IndexOf("JAPANESE", 0) > -1)
          strXmlLine = "<?xml version=\"1.0\" encoding=\"shift-jis\"?>";
        else
          strXmlLine = "<?xml version=\"1.0\" encoding=\"windows-1251\"?>";
