@@ -38,6 +38,7 @@ namespace Hardware.Tests
 			Assert.True(DeviceProperty.DeviceHasCustomLanguage(DeviceType.device_mg2));
 			Assert.False(DeviceProperty.DeviceHasCustomLanguage(DeviceType.device_37dlp));
 			Assert.Equal(GageFtpClassTypes.tgt37DLPlus, DeviceProperty.FTPTarget(DeviceType.device_37dlp));
+			Assert.Equal(DeviceProperty.FTPTarget(DeviceType.device_35dl_rs232), DeviceProperty.FTPTarget(DeviceProperty.FTPClass(DeviceType.device_35dl_rs232)[0]));
 		}
 
 		[Fact]
@@ -89,6 +90,9 @@ namespace Hardware.Tests
 			string[] packets = { "SOBFILE", "FNAA1", "EOB1234", "SOBTHK", "TH00.250", "TH00.251", "EOB0001" };
 			Assert.Equal(new[] { "SOBTHK", "TH00.250", "TH00.251", "EOB0001" }, CyraNor.GetFTPBlock(packets, "SOBTHK"));
 			Assert.Null(CyraNor.GetFTPBlock(packets, "SOBNONE"));
+			Assert.Null(CyraNor.GetFTPBlock(new[] { "FNAA1", "SOBTHK", "TH00.250" }, "SOBTHK"));
+			string languages = "SOBLANGUAGE_DIR\r\nLFD" + "GERMAN".PadRight(16) + "MG2   0102Y\r\nEOB0000";
+			Assert.Equal(1, new CThkLangInfoCollection(languages).Count);
 			Assert.Equal("FNAA1", CyraNor.GetPacket(packets, "FNA"));
 			Assert.Equal(new[] { "TH00.250", "TH00.251" }, CyraNor.GetPackets(packets, "TH0"));
 		}
@@ -175,6 +179,8 @@ namespace Hardware.Tests
 				progres.Show();
 				progres.Message = "   37DL PLUS -> COM1:  Done\r\nnext";
 				Assert.Equal("   37DL PLUS -> COM1:  Done next", progres.Message);
+				progres.Message = "";
+				Assert.Equal("", progres.Message);
 			}
 		}
 	}

@@ -130,7 +130,7 @@ namespace DataRecords
 		{
 			strName = rd["Name"].ToString() ; 
 			strDescription = rd["Description"].ToString();
-			// iDatasetKey is never set here, so Key is 0 for records read this way.
+			iDatasetKey = System.Convert.ToInt32(rd["DataSetKey"].ToString());
 			iCriteriaKey = System.Convert.ToInt32(rd["CriteriaKey"].ToString());
 			iModeKey = System.Convert.ToInt32(rd["ModeKey"].ToString());
             bIsProbe = false;

@@ -14,9 +14,6 @@ namespace DataRecords
 		{
 
 		}
-		/// <summary>
-		/// This overload never sets bOem, so ContainsOEMFile stays false for OleDb loads.
-		/// </summary>
 		public CGageViewSurveyRecord(System.Data.OleDb.OleDbDataReader rd):base(rd)
 		{
 			if(rd !=null)
@@ -24,6 +21,7 @@ namespace DataRecords
 				while(rd.Read()==true)
 				{
 					CGageViewSurveyInfo theInfo=new CGageViewSurveyInfo(rd);
+					bOem|=(theInfo.OEMType!=0);
 					arRecords.Add(theInfo);
 				}
 				rd.Close();

@@ -106,9 +106,9 @@ namespace Hardware
 			LangInfo = new ArrayList();
 			if ( (_s>-1) && (_e>-1) )
 			{
-				// Takes 42 characters past the start of "EOB"; Substring throws if the input ends
-				// sooner.
-				_e = _e + 42;
+				// Takes 42 characters past the start of "EOB", or up to the end of the input if it
+				// ends sooner.
+				_e = Math.Min(_e + 42, strData.Length);
 				int _l = _e-_s;				// Length
 				str = strData.Substring( _s, _l );
 			

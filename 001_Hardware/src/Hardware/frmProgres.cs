@@ -210,9 +210,9 @@ namespace Hardware
     strText = strText.Replace("Done\r\n", "Done ");
     txtMessage.Text =strText;
     txtMessage.SelectionLength = 1 ;
-    // Puts the caret on the last character so ScrollToCaret shows the newest line. An empty string
-    // gives -1 here.
-    txtMessage.SelectionStart = strText.Length - 1 ;
+    // Puts the caret on the last character so ScrollToCaret shows the newest line; an empty
+    // string puts it at 0.
+    txtMessage.SelectionStart = Math.Max(0, strText.Length - 1) ;
     txtMessage.ScrollToCaret() ;
     txtMessage.HideSelection = true ;
     button1.Focus();

@@ -913,6 +913,8 @@ namespace MellaRa
                 case DeviceType.device_35:
                 case DeviceType.device_35dl:
                 case DeviceType.device_35dlhp:
+				case DeviceType.device_35dl_rs232:
+				case DeviceType.device_35dlhp_rs232:
                 case DeviceType.device_25p:  
                 case DeviceType.device_25dlp:  
 				case DeviceType.device_25hpdlp:

@@ -28,8 +28,8 @@ namespace ObtaLio
                 if (bRegistry)
                 {
                     string strPath = @"SYSTEM\CurrentControlSet\Enum\USB\Vid_1245&Pid_0075\1234567890\Device Parameters";
-                    // If the key is missing, the result stays "" and the device search is not
-                    // tried. Only a key that exists without a PortName value falls back to it.
+                    // A missing key, or a key without a PortName value, falls back to the device
+                    // search.
                     RegistryKey regKeyVal = m_rkLocalMachine.OpenSubKey(strPath);
                     if (regKeyVal != null)
                     {
@@ -40,6 +40,8 @@ namespace ObtaLio
 					":" :
                         GetEpochLTCCommPort(false); // if not found in Registry search mgmnt object;
                     }
+                    else
+                        str = GetEpochLTCCommPort(false);
                 }
                 else
                 {
@@ -70,18 +72,17 @@ namespace ObtaLio
 
                                 if (pdf.Name == "Caption")
                                 {
-                                    string strCaption = pdf.Value.ToString();
+                                    string strCaption = Convert.ToString(pdf.Value);
                                     // Any "USB Serial Port" caption also matches, so the first
                                     // such adapter may be returned instead of this instrument.
-                                    if ((strCaption.IndexOf("EPOCH LTC") > -1) ||
-                                        (strCaption.IndexOf("USB Serial Port") > -1))
+                                    if (((strCaption.IndexOf("EPOCH LTC") > -1) ||
+                                        (strCaption.IndexOf("USB Serial Port") > -1)) && strCaption.IndexOf(")") > strCaption.IndexOf("("))
                                     {
                                         Console.WriteLine("Found EPOCH LTC ... ");
                                         int nStart = strCaption.IndexOf("(");
                                         int nEnd = strCaption.IndexOf(")");
-                                        // Takes the text between the first "(" and the first ")".
-                                        // A caption without parentheses makes Substring throw, and
-                                        // the catch then returns "".
+                                        // Takes the text between the first "(" and the first ")";
+                                        // a caption without them is not taken.
                                         int nLen = nEnd - nStart - 1;
                                         str = strCaption.Substring(nStart + 1, nLen);
                                         bSuccessful = true;
@@ -136,6 +137,8 @@ namespace ObtaLio
 					":" :
                         GetEpoch600CommPort(false); // if not found in Registry search mgmnt object;
                     }
+                    else
+                        str = GetEpoch600CommPort(false);
                 }
                 else
                 {
@@ -166,10 +169,10 @@ namespace ObtaLio
 
                                 if (pdf.Name == "Caption")
                                 {
-                                    string strCaption = pdf.Value.ToString();
+                                    string strCaption = Convert.ToString(pdf.Value);
                                     // A generic "USB Serial Port" caption also matches here.
-                                    if ((strCaption.IndexOf("EPOCH 600") > -1) ||
-                                        (strCaption.IndexOf("USB Serial Port") > -1))
+                                    if (((strCaption.IndexOf("EPOCH 600") > -1) ||
+                                        (strCaption.IndexOf("USB Serial Port") > -1)) && strCaption.IndexOf(")") > strCaption.IndexOf("("))
                                     {
                                         Console.WriteLine("Found EPOCH 600 ... ");
                                         int nStart = strCaption.IndexOf("(");
@@ -223,6 +226,8 @@ namespace ObtaLio
 					":" :
                         GetEpoch650CommPort(false); // if not found in Registry search mgmnt object;
                     }
+                    else
+                        str = GetEpoch650CommPort(false);
                 }
                 else
                 {
@@ -253,10 +258,10 @@ namespace ObtaLio
 
                                 if (pdf.Name == "Caption")
                                 {
-                                    string strCaption = pdf.Value.ToString();
+                                    string strCaption = Convert.ToString(pdf.Value);
                                     // A generic "USB Serial Port" caption also matches here.
-                                    if ((strCaption.IndexOf("EPOCH 650") > -1) ||
-                                        (strCaption.IndexOf("USB Serial Port") > -1))
+                                    if (((strCaption.IndexOf("EPOCH 650") > -1) ||
+                                        (strCaption.IndexOf("USB Serial Port") > -1)) && strCaption.IndexOf(")") > strCaption.IndexOf("("))
                                     {
                                         Console.WriteLine("Found EPOCH 650 ... ");
                                         int nStart = strCaption.IndexOf("(");
@@ -311,6 +316,8 @@ namespace ObtaLio
                     ":" :
                         GetEpoch6LTCommPort(false); // if not found in Registry search mgmnt object;
                     }
+                    else
+                        str = GetEpoch6LTCommPort(false);
                 }
                 else
                 {
@@ -341,10 +348,10 @@ namespace ObtaLio
 
                                 if (pdf.Name == "Caption")
                                 {
-                                    string strCaption = pdf.Value.ToString();
+                                    string strCaption = Convert.ToString(pdf.Value);
                                     // A generic "USB Serial Port" caption also matches here.
-                                    if ((strCaption.IndexOf("EPOCH 6LT") > -1) ||
-                                        (strCaption.IndexOf("USB Serial Port") > -1))
+                                    if (((strCaption.IndexOf("EPOCH 6LT") > -1) ||
+                                        (strCaption.IndexOf("USB Serial Port") > -1)) && strCaption.IndexOf(")") > strCaption.IndexOf("("))
                                     {
                                         Console.WriteLine("Found EPOCH 6LT ... ");
                                         int nStart = strCaption.IndexOf("(");

@@ -140,7 +140,7 @@ namespace ObtaLio
             // This pattern also accepts forms such as "-5." missing... no: the text must end in a
             // digit, so "5." fails while ".5" and "-.5" pass.
             string strPositiveNumber = @"^([-]|[.]|[-.]|[0-9])[0-9]*[.]*[0-9]+$";
-            string strPositiveInteger = @"^([-]|[0-9])[0-9]*$";
+            string strPositiveInteger = @"^[-]?[0-9]+$";
             Regex posAltPattern = new Regex("(" + strPositiveNumber + ")|" + "(" + strPositiveInteger + ")");
             return !(notPosPattern.IsMatch(strTmp)) && !(illegalPattern1.IsMatch(strTmp)) && !(illegalPattern2.IsMatch(strTmp)) && posAltPattern.IsMatch(strTmp);
         } // IsNumber
@@ -245,9 +245,10 @@ namespace ObtaLio
             nStartIndex = GetBlockIndex(strPackets, strSOB);
             if (nStartIndex > -1)
             {
-                // If no "EOB" packet follows, the end index is -1, the computed length is
-                // negative, and creating the array throws.
+                // If no "EOB" packet follows, there is no block, as without a start marker.
                 nEndIndex = GetBlockIndex(strPackets, "EOB", nStartIndex);
+                if (nEndIndex < 0)
+                    return null;
 
                 // The range includes both ends, so the start packet and the "EOB" packet are both
                 // returned.

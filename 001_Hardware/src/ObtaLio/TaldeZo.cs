@@ -215,7 +215,7 @@ namespace ObtaLio
                                 break;
                         }
 
-                        fRet = System.Convert.ToSingle(str);
+                        fRet = System.Convert.ToSingle(str, ci);
                         // Rounding through double removes float noise. For example, "0.1" keeps 1
                         // decimal instead of showing 0.100000001.
                         fRet = (float)System.Math.Round((double)fRet, nDecimalPlaces);
@@ -415,9 +415,8 @@ namespace ObtaLio
                     int nChar = chCharArray[jj];
                     // Any other text is read as base-90 digits from the last character backward,
                     // using each character's raw code. For example, "AB" gives 65*90 + 66 = 5916.
-                    // Because of the int casts, long strings overflow before the value is added.
-                    int nMult = (int)Math.Pow(startChar, nIndex++);
-                    lRet += (int)(nMult * nChar);
+                    long nMult = (long)Math.Pow(startChar, nIndex++);
+                    lRet += nMult * nChar;
                 } // for
             } // else
             return lRet;
@@ -654,15 +653,15 @@ namespace ObtaLio
 
         public static string FormatLTCString(float fValue, float fLosValue)
         {
-            // Exact equality with the loss-of-signal sentinel shows as dashes. Because the dash
-            // text has a "." in it, the ".0" suffix is added only under a "," culture.
+            // Exact equality with the loss-of-signal sentinel shows as dashes, which get no
+            // suffix.
             string strValue = (fValue == fLosValue) ? "--.---" : fValue.ToString();
             int nDecimalIndex;
             nDecimalIndex = strValue.IndexOf(TaldeZo.ci.NumberFormat.NumberDecimalSeparator);
-            if (nDecimalIndex < 0)		// if it has no decimal value
+            if (nDecimalIndex < 0 && fValue != fLosValue)		// if it has no decimal value
             {
-                // ".0" is always appended with a dot, whatever the culture's separator.
-                strValue += ".0";
+                // The suffix uses the culture's own separator.
+                strValue += TaldeZo.ci.NumberFormat.NumberDecimalSeparator + "0";
             }
 
             return strValue;

@@ -35,13 +35,18 @@ namespace ObtaLio
         public static bool IsValidSurveyName(string strToCheck, int nMax)
         {
             bool bRet = false;
-            // A name that is too long returns false without setting LastError.
             if (strToCheck.Length <= nMax)
             {
                 // Applied to upper-cased text, so lowercase letters are accepted.
                 Regex validIDNamePattern = new Regex("[^A-Z0-9#-]");		// '_'-removed
                 bRet = !(validIDNamePattern.IsMatch(strToCheck.ToUpper()));
+                if (bRet == false)
+                    m_strError = string.Format("The Name {0} Contains One or More Illegal Characters.  Valid Characters are {1}", strToCheck, "A-Za-z0-9#-");
             } // if
+            else
+            {
+                m_strError = "Name Exceeds the Maximum Number of Characters.";
+            } // else
             return bRet;
         } // IsValidSurveyName
         #endregion	// IsValidSurveyName
@@ -144,9 +149,10 @@ namespace ObtaLio
             bool bRet = false;
             if (strToCheck.Length <= nMax)
             {
-                // A bad-character failure returns false but leaves LastError unchanged.
                 Regex validIDNamePattern = new Regex("[^A-Za-z0-9#-]");		// '_' removed
                 bRet = !(validIDNamePattern.IsMatch(strToCheck.ToUpper()));
+                if (bRet == false)
+                    m_strError = string.Format("The Name {0} Contains One or More Illegal Characters.  Valid Characters are {1}", strToCheck, "A-Za-z0-9#-");
             } // if
             else
             {

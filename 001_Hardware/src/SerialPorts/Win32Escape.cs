@@ -20,7 +20,7 @@ namespace SerialPorts
 		internal const uint SETBREAK = 8;
 		internal const uint CLRBREAK = 9;
 
-		[DllImport("kernel32.dll")]
+		[DllImport("kernel32.dll", SetLastError = true)]
 		private static extern bool EscapeCommFunction(IntPtr hFile, uint dwFunc);
 
 		private byte escState;
