@@ -94,6 +94,24 @@ namespace Hardware.Tests
 		}
 
 		[Fact]
+		public void CommitWithTheDriverFilesBesideTheLibrary()
+		{
+			string[] tools = { Path.Combine(Stand.Here, "wdreg_x64.exe"), Path.Combine(Stand.Here, "wdreg_x32.exe") };
+			foreach (string tool in tools)
+				File.Copy(Path.Combine(Stand.Here, "WdReg.exe"), tool, true);
+			try
+			{
+				new HardwareInstaller { Context = new InstallContext() }.Commit(new Hashtable());
+				Assert.Contains("Commit End", File.ReadAllText(Path.Combine(Stand.Here, "GageViewThicknessLog.txt")));
+			}
+			finally
+			{
+				foreach (string file in tools.Concat(new[] { "wdreg.calls.txt", "GageViewThicknessLog.txt" }.Select(f => Path.Combine(Stand.Here, f))))
+					File.Delete(file);
+			}
+		}
+
+		[Fact]
 		public void AFailingDriverToolDoesNotStopTheInstall()
 		{
 			string drivers = Drivers(Stand.Here, false);

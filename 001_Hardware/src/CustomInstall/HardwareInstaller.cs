@@ -115,9 +115,7 @@ namespace CustomInstall
                 if (!regAssembly.UnregisterAssembly(this.GetType().Assembly))
                 {
                     streamWriter.WriteLine("Failed To Unregister for COM");
-                    streamWriter.Close();
-                    // The writer is closed before the throw. The catch below then writes to the
-                    // closed writer, and that write throws out of the catch.
+                    // The writer stays open, so the catch below logs the failure and closes it.
                     throw new InstallException("Failed To Unregister for COM");
                 }
                 streamWriter.WriteLine("UnInstall End:");
@@ -186,7 +184,9 @@ namespace CustomInstall
         private void CopyDriverFilesToApplicationDirectory(bool boolCopy)
         {
             // infFileLocation must already be set by SetApplicationInfPath. If it fell back to the
-            // application folder, each file is copied onto itself.
+            // application folder, the files are already there and nothing is copied or deleted.
+            if (Path.GetFullPath(infFileLocation) == Path.GetFullPath(applicationLocation))
+                return;
             DirectoryInfo dir = new DirectoryInfo(infFileLocation);
             FileInfo[] files = dir.GetFiles("*.*");
             foreach (FileInfo inFile in files)
