@@ -221,25 +221,20 @@ namespace LormeFen
 
                     str1 = asyncState.sb.ToString();
                     int num2;
-                    if ((num2 = str1.IndexOf(str2)) != -1)
+                    // Each complete message is handed on by itself, and the start of the next one
+                    // stays in sb for the following read.
+                    while ((num2 = str1.IndexOf(str2)) != -1)
                     {
-                        // Each complete message is handed on by itself, and the start of the next
-                        // one stays in sb for the following read.
-                        do
-                        {
-                            asyncState.TimeStamp = DateTime.Now;
-                            asyncState.sb.Length = num2;
-                            this.RaiseNotifyEvent(NotifyCommand.ReceivedData, (object)asyncState);
+                        asyncState.TimeStamp = DateTime.Now;
+                        asyncState.sb.Length = num2;
+                        this.RaiseNotifyEvent(NotifyCommand.ReceivedData, (object)asyncState);
 
-                            str1 = str1.Substring(num2 + str2.Length);
-                            asyncState.sb.Length = 0;
-                            asyncState.sb.Append(str1);
-                        } while ((num2 = str1.IndexOf(str2)) != -1);
-
-                        workSocket.BeginReceive(asyncState.buffer, 0, StateObject.BufferSize, SocketFlags.None, new AsyncCallback(this.ReadCallback), (object)asyncState);
+                        str1 = str1.Substring(num2 + str2.Length);
+                        asyncState.sb.Length = 0;
+                        asyncState.sb.Append(str1);
                     }
-                    else
-                        workSocket.BeginReceive(asyncState.buffer, 0, StateObject.BufferSize, SocketFlags.None, new AsyncCallback(this.ReadCallback), (object)asyncState);
+
+                    workSocket.BeginReceive(asyncState.buffer, 0, StateObject.BufferSize, SocketFlags.None, new AsyncCallback(this.ReadCallback), (object)asyncState);
                 }
                 else
                     // The client closed the connection.
