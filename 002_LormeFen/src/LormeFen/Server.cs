@@ -171,11 +171,11 @@ namespace LormeFen
             this.allDone.Set();
             Socket asyncState = (Socket)ar.AsyncState;
             this.handler = asyncState.EndAccept(ar);
-            // The next client is accepted in turn.
-            asyncState.BeginAccept(new AsyncCallback(this.AcceptCallback), (object)asyncState);
             StateObject state = new StateObject();
             state.workSocket = this.handler;
             state.TimeStamp = DateTime.Now;
+            // The next client is accepted in turn, once this one's socket is held in its state.
+            asyncState.BeginAccept(new AsyncCallback(this.AcceptCallback), (object)asyncState);
             try
             {
                 Interlocked.Increment(ref this.sockCount);
@@ -183,7 +183,7 @@ namespace LormeFen
                 this.connectedSocks.Add((object)state);
                 Monitor.Exit((object)this.connectedSocks);
                 this.RaiseNotifyEvent(NotifyCommand.Connected, (object)state);
-                this.handler.BeginReceive(state.buffer, 0, StateObject.BufferSize, SocketFlags.None, new AsyncCallback(this.ReadCallback), (object)state);
+                state.workSocket.BeginReceive(state.buffer, 0, StateObject.BufferSize, SocketFlags.None, new AsyncCallback(this.ReadCallback), (object)state);
                 if (this.sockCount <= this.maxSockets)
                     return;
                 this.RemoveSocket(state);
