@@ -82,34 +82,34 @@ namespace Hardware.Tests
 		[Fact]
 		public void NumberChecksAndPackets()
 		{
-			Assert.True(CyraNor.IsHexNumber("1F0a"));
-			Assert.False(CyraNor.IsHexNumber("1G"));
-			Assert.True(CyraNor.IsInteger("-42"));
-			Assert.False(CyraNor.IsPositiveWholeNumber("-42"));
-			Assert.True(CyraNor.IsNumber("3.5"));
+			Assert.True(StringUtility.IsHexNumber("1F0a"));
+			Assert.False(StringUtility.IsHexNumber("1G"));
+			Assert.True(StringUtility.IsInteger("-42"));
+			Assert.False(StringUtility.IsPositiveWholeNumber("-42"));
+			Assert.True(StringUtility.IsNumber("3.5"));
 			string[] packets = { "SOBFILE", "FNAA1", "EOB1234", "SOBTHK", "TH00.250", "TH00.251", "EOB0001" };
-			Assert.Equal(new[] { "SOBTHK", "TH00.250", "TH00.251", "EOB0001" }, CyraNor.GetFTPBlock(packets, "SOBTHK"));
-			Assert.Null(CyraNor.GetFTPBlock(packets, "SOBNONE"));
-			Assert.Null(CyraNor.GetFTPBlock(new[] { "FNAA1", "SOBTHK", "TH00.250" }, "SOBTHK"));
+			Assert.Equal(new[] { "SOBTHK", "TH00.250", "TH00.251", "EOB0001" }, StringUtility.GetFTPBlock(packets, "SOBTHK"));
+			Assert.Null(StringUtility.GetFTPBlock(packets, "SOBNONE"));
+			Assert.Null(StringUtility.GetFTPBlock(new[] { "FNAA1", "SOBTHK", "TH00.250" }, "SOBTHK"));
 			string languages = "SOBLANGUAGE_DIR\r\nLFD" + "GERMAN".PadRight(16) + "MG2   0102Y\r\nEOB0000";
 			Assert.Equal(1, new CThkLangInfoCollection(languages).Count);
-			Assert.Equal("FNAA1", CyraNor.GetPacket(packets, "FNA"));
-			Assert.Equal(new[] { "TH00.250", "TH00.251" }, CyraNor.GetPackets(packets, "TH0"));
+			Assert.Equal("FNAA1", StringUtility.GetPacket(packets, "FNA"));
+			Assert.Equal(new[] { "TH00.250", "TH00.251" }, StringUtility.GetPackets(packets, "TH0"));
 		}
 
 		[Fact]
 		public void ConversionsAndWaveforms()
 		{
-			Assert.Equal(0, TaldeZo.ToInt32(""));
-			Assert.Equal(42, TaldeZo.ToInt32("42"));
-			Assert.True(TaldeZo.ToBoolean("True"));
-			Assert.Equal(16u, TaldeZo.Epoch4CharToUint32("BA"));
-			Assert.Equal(0x12u, TaldeZo.Epoch3CharToUint32("12"));
-			Assert.Equal(5916, TaldeZo.ASCIIStringToInteger("AB"));
-			float[] scan = TaldeZo.Epoch4StringToAScan("BC\r\nAP");
+			Assert.Equal(0, PanConvert.ToInt32(""));
+			Assert.Equal(42, PanConvert.ToInt32("42"));
+			Assert.True(PanConvert.ToBoolean("True"));
+			Assert.Equal(16u, PanConvert.Epoch4CharToUint32("BA"));
+			Assert.Equal(0x12u, PanConvert.Epoch3CharToUint32("12"));
+			Assert.Equal(5916, PanConvert.ASCIIStringToInteger("AB"));
+			float[] scan = PanConvert.Epoch4StringToAScan("BC\r\nAP");
 			Assert.Equal(275, scan.Length);
 			Assert.Equal(new[] { 18f, 15f }, scan.Take(2));
-			Assert.Single(TaldeZo.EpochStringToAScan("AAAAAA", 2, 65));
+			Assert.Single(PanConvert.EpochStringToAScan("AAAAAA", 2, 65));
 		}
 
 		[Fact]

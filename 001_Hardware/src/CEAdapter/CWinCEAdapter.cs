@@ -4478,7 +4478,7 @@ namespace CEAdapter
                                                     row.SetValue(strCol, dr[strCol]);
                                                     continue;
                                                 case "FileType":
-                                                    short iFileType = ObtaLio.TaldeZo.ToInt16(dr[strCol].ToString());
+                                                    short iFileType = ObtaLio.PanConvert.ToInt16(dr[strCol].ToString());
                                                     row.SetValue(strCol, iFileType);
                                                     continue;
                                             }

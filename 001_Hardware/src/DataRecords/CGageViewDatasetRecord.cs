@@ -146,8 +146,8 @@ namespace DataRecords
                 strName = dr["Description"].ToString();
                 strDescription = "";
                 // Probe rows use ProbeTypeKey for both the criteria key and the mode key.
-                iCriteriaKey = TaldeZo.ToInt32(dr["ProbeTypeKey"]);
-                iModeKey = TaldeZo.ToInt32(dr["ProbeTypeKey"]);
+                iCriteriaKey = PanConvert.ToInt32(dr["ProbeTypeKey"]);
+                iModeKey = PanConvert.ToInt32(dr["ProbeTypeKey"]);
                 bMetricUnits = false;
             }
             else
@@ -156,9 +156,9 @@ namespace DataRecords
                 // DataSetID/DataSetDescription/DataSetModeKey.
                 strName = dt.Columns.Contains("Name") ? dr["Name"].ToString() : dr["DataSetID"].ToString();
                 strDescription = dt.Columns.Contains("Description") ? dr["Description"].ToString() : dr["DataSetDescription"].ToString();
-                iCriteriaKey = TaldeZo.ToInt32(dr["CriteriaKey"]);
-                iModeKey = dt.Columns.Contains("ModeKey") ? TaldeZo.ToInt32(dr["ModeKey"]) : TaldeZo.ToInt32(dr["DataSetModeKey"]);
-                iDatasetKey = TaldeZo.ToInt32(dr["DataSetKey"]);
+                iCriteriaKey = PanConvert.ToInt32(dr["CriteriaKey"]);
+                iModeKey = dt.Columns.Contains("ModeKey") ? PanConvert.ToInt32(dr["ModeKey"]) : PanConvert.ToInt32(dr["DataSetModeKey"]);
+                iDatasetKey = PanConvert.ToInt32(dr["DataSetKey"]);
                 bMetricUnits = dt.Columns.Contains("MetricUnits") ? System.Convert.ToBoolean(dr["MetricUnits"].ToString()) : false;
             }
         }

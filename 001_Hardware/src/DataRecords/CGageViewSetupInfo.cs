@@ -22,7 +22,7 @@ namespace DataRecords
 		public CGageViewSetupInfo(System.Data.DataRow dr)
 		{
 			// Same "0" prefix as the reader overload, so an empty cell gives key 0.
-			iKey=ObtaLio.TaldeZo.ToInt32("0"+dr["TransducerListKey"].ToString());
+			iKey=ObtaLio.PanConvert.ToInt32("0"+dr["TransducerListKey"].ToString());
 			strName=dr["TransducerListID"].ToString();
 			strProbe=dr["ProbeType"].ToString();
 		}

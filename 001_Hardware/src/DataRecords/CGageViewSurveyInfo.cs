@@ -33,11 +33,11 @@ namespace DataRecords
 		}
 		public CGageViewSurveyInfo(System.Data.OleDb.OleDbDataReader rd)
 		{
-			iSurveyKey=ObtaLio.TaldeZo.ToInt32("0"+rd["SurveyKey"].ToString());
-			iDataSetKey=ObtaLio.TaldeZo.ToInt32("0"+rd["DataSetKey"].ToString());
-			iCriteriaKey=ObtaLio.TaldeZo.ToInt32("0"+rd["CriteriaKey"].ToString());
-			iCommentListKey=ObtaLio.TaldeZo.ToInt32("0"+rd["CommentListKey"].ToString());
-			iTransducerListKey=ObtaLio.TaldeZo.ToInt32("0"+rd["TransducerListKey"].ToString());
+			iSurveyKey=ObtaLio.PanConvert.ToInt32("0"+rd["SurveyKey"].ToString());
+			iDataSetKey=ObtaLio.PanConvert.ToInt32("0"+rd["DataSetKey"].ToString());
+			iCriteriaKey=ObtaLio.PanConvert.ToInt32("0"+rd["CriteriaKey"].ToString());
+			iCommentListKey=ObtaLio.PanConvert.ToInt32("0"+rd["CommentListKey"].ToString());
+			iTransducerListKey=ObtaLio.PanConvert.ToInt32("0"+rd["TransducerListKey"].ToString());
 			strName=rd["SurveyID"].ToString();
 			strDescription=rd["SurveyDescription"].ToString();
 			strDtg=rd["SurveyDate"].ToString();
@@ -50,19 +50,19 @@ namespace DataRecords
 		}
 		public CGageViewSurveyInfo(System.Data.SqlClient.SqlDataReader rd)
 		{
-			iSurveyKey=ObtaLio.TaldeZo.ToInt32("0"+rd["SurveyKey"].ToString());
+			iSurveyKey=ObtaLio.PanConvert.ToInt32("0"+rd["SurveyKey"].ToString());
 			strName=rd["SurveyName"].ToString();
 			strDescription=rd["SurveyDescription"].ToString();
 			strInspectorID=rd["InspectorId"].ToString();
 			strDtg=rd["SurveyDate"].ToString();
-			bEraseProtection=ObtaLio.TaldeZo.ToBoolean(rd["EraseProtection"]);
+			bEraseProtection=ObtaLio.PanConvert.ToBoolean(rd["EraseProtection"]);
 			strLocationNote=rd["LocNt"].ToString();
-			iDataSetKey=ObtaLio.TaldeZo.ToInt32("0"+rd["DataSetKey"].ToString());
+			iDataSetKey=ObtaLio.PanConvert.ToInt32("0"+rd["DataSetKey"].ToString());
             // A missing or unconvertible OemType column leaves the default OEM type instead of
             // failing the load.
             try
             {
-                this.eOem = (OEM_LIST)ObtaLio.TaldeZo.ToInt32(rd["OemType"]);
+                this.eOem = (OEM_LIST)ObtaLio.PanConvert.ToInt32(rd["OemType"]);
             }
             catch
             {
@@ -71,19 +71,19 @@ namespace DataRecords
 		}
 		public CGageViewSurveyInfo(Primeworks.DesktopSqlCe.SqlCeDataReader rd)
 		{
-			iSurveyKey=ObtaLio.TaldeZo.ToInt32("0"+rd["SurveyKey"].ToString());
+			iSurveyKey=ObtaLio.PanConvert.ToInt32("0"+rd["SurveyKey"].ToString());
 			strName=rd["SurveyName"].ToString();
 			strDescription=rd["Description"].ToString();
 			// The column is looked up first because indexing a reader by a missing name throws.
 			if(ReaderContainsColumn(rd,"FileType"))
 			{
-				SavedDataMode eMode=(SavedDataMode)ObtaLio.TaldeZo.ToInt32(rd["FileType"]);		
+				SavedDataMode eMode=(SavedDataMode)ObtaLio.PanConvert.ToInt32(rd["FileType"]);		
 				// Example: a mode name "A_B" appends " (A-B)" to the description.
 				this.strDescription +=" ("+eMode.ToString().Replace("_","-")+")";
 			}
 			strInspectorID=rd["InspectorId"].ToString();
 			strDtg=rd["SurveyDate"].ToString();
-			bEraseProtection=ObtaLio.TaldeZo.ToBoolean(rd["EraseProtection"]);
+			bEraseProtection=ObtaLio.PanConvert.ToBoolean(rd["EraseProtection"]);
 			strLocationNote=rd["LocNt"].ToString();
 			bIsProbe=false;
 		}
@@ -109,8 +109,8 @@ namespace DataRecords
 			bIsProbe=bProbe;
 			if(bProbe)
 			{
-				this.iSurveyKey=ObtaLio.TaldeZo.ToInt32("0"+dr["ProbeKey"].ToString());
-				this.iDataSetKey=ObtaLio.TaldeZo.ToInt32("0"+dr["ProbeTypeKey"].ToString());						
+				this.iSurveyKey=ObtaLio.PanConvert.ToInt32("0"+dr["ProbeKey"].ToString());
+				this.iDataSetKey=ObtaLio.PanConvert.ToInt32("0"+dr["ProbeTypeKey"].ToString());						
 				this.strName=dr["Name"].ToString();
 				// Probe rows have no date; Date then returns "" because bIsProbe is set.
 				this.strDtg="";
@@ -119,21 +119,21 @@ namespace DataRecords
 		public CGageViewSurveyInfo(System.Data.DataColumnCollection dcc,System.Data.DataRow dr)
 		{
 			
-			this.iSurveyKey=ObtaLio.TaldeZo.ToInt32("0"+dr["SurveyKey"].ToString());
+			this.iSurveyKey=ObtaLio.PanConvert.ToInt32("0"+dr["SurveyKey"].ToString());
 			if(dcc.Contains("DataSetKey"))
-				this.iDataSetKey=ObtaLio.TaldeZo.ToInt32("0"+dr["DataSetKey"].ToString());			
+				this.iDataSetKey=ObtaLio.PanConvert.ToInt32("0"+dr["DataSetKey"].ToString());			
 			if(dcc.Contains("CriteriaKey"))
-				this.iCriteriaKey=ObtaLio.TaldeZo.ToInt32("0"+dr["CriteriaKey"].ToString());			
+				this.iCriteriaKey=ObtaLio.PanConvert.ToInt32("0"+dr["CriteriaKey"].ToString());			
 			if(dcc.Contains("CommentListKey"))
-				this.iCommentListKey=ObtaLio.TaldeZo.ToInt32("0"+dr["CommentListKey"].ToString());			
+				this.iCommentListKey=ObtaLio.PanConvert.ToInt32("0"+dr["CommentListKey"].ToString());			
 			if(dcc.Contains("TransducerListKey"))
-				this.iTransducerListKey=ObtaLio.TaldeZo.ToInt32("0"+dr["TransducerListKey"].ToString());			
+				this.iTransducerListKey=ObtaLio.PanConvert.ToInt32("0"+dr["TransducerListKey"].ToString());			
 			if(dcc.Contains("SurveyMode"))
 				this.strMode=dr["SurveyMode"].ToString();
 			if(dcc.Contains("FTPVersion"))
 				this.strFtpVersion=dr["FTPVersion"].ToString();
             if (dcc.Contains("OemType"))
-                this.eOem = (OEM_LIST)ObtaLio.TaldeZo.ToInt32(dr["OemType"]);
+                this.eOem = (OEM_LIST)ObtaLio.PanConvert.ToInt32(dr["OemType"]);
 
 			// SurveyID wins over SurveyName when a table has both.
 			if(dcc.Contains("SurveyID"))
@@ -200,11 +200,11 @@ namespace DataRecords
 				this.strLocationNote=dr["LocationNote"].ToString();
 			else if(dcc.Contains("LocNt"))
 				this.strLocationNote=dr["LocNt"].ToString();
-			this.bEraseProtection=ObtaLio.TaldeZo.ToBoolean(dr["EraseProtection"]);
+			this.bEraseProtection=ObtaLio.PanConvert.ToBoolean(dr["EraseProtection"]);
 			// FileType overrides any SurveyMode read above, with underscores shown as hyphens.
 			if(dcc.Contains("FileType"))
 			{
-				int iOffset=ObtaLio.TaldeZo.ToInt32(dr["FileType"]);
+				int iOffset=ObtaLio.PanConvert.ToInt32(dr["FileType"]);
 				strMode=((MellaRa.SavedDataMode)iOffset).ToString().Replace("_","-");
 			}
 			this.bIsProbe=false;

@@ -8,7 +8,7 @@ namespace ObtaLio
     /// <summary>
     /// Character-class checks for user and instrument text, plus lookups in line arrays by prefix.
     /// </summary>
-    public class CyraNor
+    public class StringUtility
     {
         private static CultureInfo ci = Thread.CurrentThread.CurrentCulture;
 

@@ -9,7 +9,7 @@ namespace ObtaLio
     /// Static conversion helpers for instrument text. Most numeric parsers map empty or blank input
     /// to zero, and some also swallow parse errors as zero.
     /// </summary>
-    public class TaldeZo
+    public class PanConvert
     {
         /// <summary>
         /// Captured once when the type is first used, so a later change to the thread culture does
@@ -19,7 +19,7 @@ namespace ObtaLio
 
         #region Constructors
 
-        public TaldeZo()
+        public PanConvert()
         {
         }
 
@@ -163,12 +163,12 @@ namespace ObtaLio
         public static float ToSingle(object obj)
         {
             // A null object throws here, unlike ToFloat(object), which maps null to "0.0".
-            return TaldeZo.ToFloat(obj.ToString());
+            return PanConvert.ToFloat(obj.ToString());
         }
 
         public static float ToSingle(string str)
         {
-            return TaldeZo.ToFloat(str);
+            return PanConvert.ToFloat(str);
         }
 
         public static float ToFloat(object obj)
@@ -197,7 +197,7 @@ namespace ObtaLio
                 strDecimalSeparator = ci.NumberFormat.NumberDecimalSeparator;
                 // Dash or all-zero text such as "--.---" or "0.000" counts as loss of signal and
                 // leaves the result at 0.
-                if (!TaldeZo.IsLos(str))
+                if (!PanConvert.IsLos(str))
                 {
                     try
                     {
@@ -401,7 +401,7 @@ namespace ObtaLio
             long lRet = 0;
             // Text made only of digits, with an optional leading minus sign, is read as a plain
             // number.
-            if (CyraNor.IsInteger(strData))
+            if (StringUtility.IsInteger(strData))
             {
                 lRet = Int64.Parse(strData);
             }
@@ -427,12 +427,12 @@ namespace ObtaLio
         {
             // Each model has its own sample count and character origin: 220 samples from '0' here,
             // 275 samples from 'A' in Epoch4StringToAScan.
-            return TaldeZo.EpochStringToAScan(strData, 220, 48);
+            return PanConvert.EpochStringToAScan(strData, 220, 48);
         }
 
         public static float[] Epoch4StringToAScan(string strData)
         {
-            return TaldeZo.EpochStringToAScan(strData, 275, 65);
+            return PanConvert.EpochStringToAScan(strData, 275, 65);
         }
 
 
@@ -657,11 +657,11 @@ namespace ObtaLio
             // suffix.
             string strValue = (fValue == fLosValue) ? "--.---" : fValue.ToString();
             int nDecimalIndex;
-            nDecimalIndex = strValue.IndexOf(TaldeZo.ci.NumberFormat.NumberDecimalSeparator);
+            nDecimalIndex = strValue.IndexOf(PanConvert.ci.NumberFormat.NumberDecimalSeparator);
             if (nDecimalIndex < 0 && fValue != fLosValue)		// if it has no decimal value
             {
                 // The suffix uses the culture's own separator.
-                strValue += TaldeZo.ci.NumberFormat.NumberDecimalSeparator + "0";
+                strValue += PanConvert.ci.NumberFormat.NumberDecimalSeparator + "0";
             }
 
             return strValue;
@@ -721,8 +721,8 @@ namespace ObtaLio
             // unit text reaches ToFloat and may throw.
             str = str.Replace("IN", "");
             str = str.Replace("MM", "");
-            return TaldeZo.ToFloat(str);
+            return PanConvert.ToFloat(str);
         } // UnitsValueStringToFloat
 
-    } // TaldeZo
+    } // PanConvert
 } // ObtaLio
