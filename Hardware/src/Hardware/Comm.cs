@@ -254,7 +254,7 @@ namespace Hardware
 
 		protected virtual bool ArrayFind(ref byte[] bArray, string str)
 		{
-			return ArrayFind(ref bArray, str, (long)bArray.Length);
+			return ArrayFind(ref bArray, str, bArray.Length);
 		}
 
 		/// <summary>

@@ -423,7 +423,7 @@ namespace Hardware
 				deviceCommPointer.RxDataUpdate("");
 				deviceCommPointer.Clear();
 				deviceCommPointer.Send("LE?");
-				System.Threading.Thread.Sleep((int)100);
+				System.Threading.Thread.Sleep(100);
 				deviceCommPointer.m_strEndRec = strLanguageTag;
 				strRet = deviceCommPointer.RxBuffer();
 				string strStatus = deviceCommPointer.GetStatus();
@@ -500,7 +500,7 @@ namespace Hardware
 			if ( fi.Exists )
 			{
 				System.IO.FileStream FS = new System.IO.FileStream(m_strUploadFile, System.IO.FileMode.Open);
-				if ( (bool)MellaRa.DeviceProperty.DeviceHasCustomLanguage(m_deviceType))
+				if ( MellaRa.DeviceProperty.DeviceHasCustomLanguage(m_deviceType))
 				{
 					System.IO.StreamReader SR = new System.IO.StreamReader( FS );
 					bRet = WriteThkLanguageFile( SR);
@@ -522,7 +522,7 @@ namespace Hardware
 			if ( fi.Exists )
 			{
 				System.IO.FileStream FS = new System.IO.FileStream(m_strUploadFile, System.IO.FileMode.Open);
-				if ( (bool)MellaRa.DeviceProperty.DeviceHasSetups(m_deviceType))
+				if ( MellaRa.DeviceProperty.DeviceHasSetups(m_deviceType))
 				{
 					System.IO.StreamReader SR = new System.IO.StreamReader( FS );
 					bRet = WriteThkAppSetup( SR);
@@ -595,7 +595,7 @@ namespace Hardware
 					// the file name twice. Only the second result decides whether the probe list
 					// is read.
 					deviceCommPointer.GetLormeFen().Init();
-					System.Threading.Thread.Sleep((int)500);
+					System.Threading.Thread.Sleep(500);
 					bRet = deviceCommPointer.Update("param_FileName");
 					bRet = deviceCommPointer.Update("param_FileName");
 					if ( bRet == true )	// File Open
@@ -712,13 +712,13 @@ namespace Hardware
 							SR = new System.IO.StreamReader( FS );
 							bRet = WriteThkFile( SR, true);
 							SR.Close();
-							System.Threading.Thread.Sleep((int)500);
+							System.Threading.Thread.Sleep(500);
 							break;
 						case MellaRa.DeviceType.device_45mg:		// USB
 							SR = new System.IO.StreamReader( FS );
 							bRet = WriteThkFile( SR, true);
 							SR.Close();
-							System.Threading.Thread.Sleep((int)500);
+							System.Threading.Thread.Sleep(500);
 							break;
 						case MellaRa.DeviceType.device_35dl_rs232:
 						case MellaRa.DeviceType.device_35dlhp_rs232:
@@ -742,7 +742,7 @@ namespace Hardware
 			m_bUploadCompleted = true;
 			// The completion flag is already set before this 100 ms pause, so a poller may
 			// continue during it.
-			System.Threading.Thread.Sleep((int)100);
+			System.Threading.Thread.Sleep(100);
 		}
 	}
 }

@@ -420,7 +420,7 @@ namespace Hardware
             while (!bResult)
             {
                 byte[] byteRxBuffer = null;
-                byteRxBuffer = deviceCommPointer.RecieveBufferByCount((uint)42);
+                byteRxBuffer = deviceCommPointer.RecieveBufferByCount(42);
                 if (byteRxBuffer == null)
                 {
                     bResult = true;

@@ -616,10 +616,10 @@ namespace Hardware
                     m_nUploadFileLength = lTotalLength; // Store File Length;
                     deviceCommPointer.Clear();
                     deviceCommPointer.CmdTerminator = "";
-                    arBuffer[0] = (byte)0x4C;
-                    arBuffer[1] = (byte)0x4F;
-                    arBuffer[2] = (byte)0x41;
-                    arBuffer[3] = (byte)0x44;
+                    arBuffer[0] = 0x4C;
+                    arBuffer[1] = 0x4F;
+                    arBuffer[2] = 0x41;
+                    arBuffer[3] = 0x44;
                     // The monitor flag selects which of two start addresses the image is written
                     // to.
                     if (m_bMonitorFlag == true)
@@ -856,10 +856,10 @@ namespace Hardware
                     m_nUploadFileLength = lTotalLength; // Store File Length;
                     deviceCommPointer.Clear();
                     deviceCommPointer.CmdTerminator = "";
-                    arBuffer[0] = (byte)0x4C;
-                    arBuffer[1] = (byte)0x4F;
-                    arBuffer[2] = (byte)0x41;
-                    arBuffer[3] = (byte)0x44;
+                    arBuffer[0] = 0x4C;
+                    arBuffer[1] = 0x4F;
+                    arBuffer[2] = 0x41;
+                    arBuffer[3] = 0x44;
 
                     switch (m_iMonitorFlag)
                     {

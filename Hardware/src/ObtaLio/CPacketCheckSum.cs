@@ -22,7 +22,7 @@ namespace ObtaLio
 			else
 			{
 				for(int i=0;i<PACKET_SIZE;++i)
-					lResult+=(long)ar[i];
+					lResult+=ar[i];
 			}
 
 			return lResult;
@@ -40,7 +40,7 @@ namespace ObtaLio
 			else
 			{
 				for(int i=0;i<PACKET_SIZE;++i)
-					lResult+=(long)bytes[i];
+					lResult+=bytes[i];
 			}
 
 			return lResult;
@@ -55,7 +55,7 @@ namespace ObtaLio
 			else
 			{
 				for(int i=0;i<PACKET_SIZE;++i)
-					lResult+=(int)chars[i];
+					lResult+=chars[i];
 			}
 
 			return lResult;

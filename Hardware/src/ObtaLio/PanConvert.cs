@@ -93,7 +93,7 @@ namespace ObtaLio
                 // Parsed as a float first so that text like "12.7" is accepted. Convert.ToInt32
                 // rounds half to even, so "2.5" gives 2 and "3.5" gives 4. The float step also
                 // limits precision, so large values near int range can come back slightly off.
-                nNumber = (str == "" ? (int)0 : System.Convert.ToInt32(System.Convert.ToSingle(str)));
+                nNumber = (str == "" ? 0 : System.Convert.ToInt32(System.Convert.ToSingle(str)));
             } // try
             catch 
             {
@@ -114,7 +114,7 @@ namespace ObtaLio
                 str = str.Trim();
 
                 // Negative text such as "-1" fails here and falls into the catch, so it returns 0.
-                nNumber = (str == "" ? (uint)0 : System.Convert.ToUInt32(str));
+                nNumber = (str == "" ? 0 : System.Convert.ToUInt32(str));
             } // try
             catch 
             {
@@ -445,7 +445,7 @@ namespace ObtaLio
         /// <returns></returns>
         public static float[] EpochStringToAScan(string strData, int nLength, int iOffset)
         {
-            return EpochStringToAScan(strData, nLength, iOffset, (float)1.0);
+            return EpochStringToAScan(strData, nLength, iOffset, 1.0f);
         }
 
         public static float[] EpochStringToAScan(string strData, int nLength, int iOffset, float fMult)
