@@ -65,7 +65,7 @@ namespace Hardware
 				case MellaRa.DeviceType.device_epochxt: 
 					m_eCommType = MellaRa.DeviceCommType.ASYNC;
 					deviceCommPointer = new ActiveSyncComm(eDeviceType);
-					deviceCommPointer.ProductID = 115;
+					deviceCommPointer.ProductID = (long)MellaRa.DeviceID.EPOCHXT_PRODUCT_ID;
 					deviceCommPointer.CmdTerminator = strTerm;
 					m_hashtableDeviceCapability.Add("Upgrade Device Software", MellaRa.DeviceTools.DevTools_FieldUpgrade );
 					m_hashtableDeviceCapability.Add("Editable Parameters", MellaRa.DeviceTools.DevTools_EditableParameters );
@@ -85,7 +85,7 @@ namespace Hardware
 				case MellaRa.DeviceType.device_epoch1000i:	
 					m_eCommType = MellaRa.DeviceCommType.ASYNC;
 					deviceCommPointer = new ActiveSyncComm(eDeviceType);
-					deviceCommPointer.ProductID = 128;
+					deviceCommPointer.ProductID = (long)MellaRa.DeviceID.EPOCH1000_PRODUCT_ID;
 					deviceCommPointer.CmdTerminator = strTerm;
 					m_hashtableDeviceCapability.Add("Terminal", MellaRa.DeviceTools.DevTools_Terminal );
 					m_hashtableDeviceCapability.Add("Upgrade Device Software", MellaRa.DeviceTools.DevTools_FieldUpgrade );
@@ -289,31 +289,31 @@ namespace Hardware
 			long nID = 0;
 			strDeviceName = strDeviceName.ToUpper();
 			if(strDeviceName.IndexOf("MG2")>-1 )
-				nID = 104;
+				nID = (long)MellaRa.DeviceID.DMG2_PRODUCT_ID;
 			else if(strDeviceName.IndexOf("35")>-1 )
-				nID = 108;
+				nID = (long)MellaRa.DeviceID.D35DL_PRODUCT_ID;
 			else if(strDeviceName.IndexOf("EPOCH 4PLUS")>-1 )
-				nID = 100;
+				nID = (long)MellaRa.DeviceID.EPOCH4PLUS_PRODUCT_ID;
 			else if(strDeviceName.IndexOf("EPOCH LT")>-1 )
-				nID = 106;
+				nID = (long)MellaRa.DeviceID.EPOCHLT_PRODUCT_ID;
 			else if(strDeviceName.IndexOf("EPOCH XT")>-1 )
-				nID = 115;
+				nID = (long)MellaRa.DeviceID.EPOCHXT_PRODUCT_ID;
 			else if(strDeviceName.IndexOf("EPOCH 1000")>-1 )
-				nID = 128;
+				nID = (long)MellaRa.DeviceID.EPOCH1000_PRODUCT_ID;
 			else if(strDeviceName.IndexOf("EPOCH 600")>-1 )
-				nID = 119;
+				nID = (long)MellaRa.DeviceID.EPOCH600_PRODUCT_ID;
 			else if(strDeviceName.IndexOf("EPOCH 650")>-1 )
-				nID = 183;
+				nID = (long)MellaRa.DeviceID.EPOCH650_PRODUCT_ID;
 			else if(strDeviceName.IndexOf("EPOCH 6LT")>-1 )
-				nID = 199;
+				nID = (long)MellaRa.DeviceID.EPOCH6LT_PRODUCT_ID;
 			else if(strDeviceName.IndexOf("38DL PLUS")>-1 )
-				nID = 133;
+				nID = (long)MellaRa.DeviceID.D38DLP_PRODUCT_ID;
 			else if(strDeviceName.IndexOf("45MG")>-1 )
-				nID = 134;
+				nID = (long)MellaRa.DeviceID.D45MG_PRODUCT_ID;
 			else if(strDeviceName.IndexOf("27MG")>-1 )
-				nID = 104;
+				nID = (long)MellaRa.DeviceID.DMG2_PRODUCT_ID;
 			else if(strDeviceName.IndexOf("38DLP")>-1 )
-				nID = 133;
+				nID = (long)MellaRa.DeviceID.D38DLP_PRODUCT_ID;
 			return nID;
 		}
 

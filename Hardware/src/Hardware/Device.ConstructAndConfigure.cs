@@ -213,7 +213,7 @@ namespace Hardware
                 m_DefaultBaudRate = 9600;
                 // The two WinUsbComm arguments are per-model values. EPOCH LT uses 106, EPOCH
                 // 4PLUS uses 100 and MG2/27MG uses 104, all with 300.
-                deviceCommPointer = new WinUsbComm(106, 300);
+                deviceCommPointer = new WinUsbComm((int)MellaRa.DeviceID.EPOCHLT_PRODUCT_ID, 300);
                 deviceCommPointer.CmdTerminator = strTerm;
 
                 // Hashtable.Add throws on a duplicate key. If this runs a second time on the same
@@ -264,7 +264,7 @@ namespace Hardware
             {
                 m_eCommType = MellaRa.DeviceCommType.USB;
                 m_DefaultBaudRate = 9600;
-                deviceCommPointer = new WinUsbComm(100, 300);
+                deviceCommPointer = new WinUsbComm((int)MellaRa.DeviceID.EPOCH4PLUS_PRODUCT_ID, 300);
                 deviceCommPointer.CmdTerminator = strTerm;
 
                 m_hashtableDeviceCapability.Add(
@@ -313,7 +313,7 @@ namespace Hardware
             {
                 m_eCommType = MellaRa.DeviceCommType.USB;
                 m_DefaultBaudRate = 9600;
-                deviceCommPointer = new WinUsbComm(100, 300);
+                deviceCommPointer = new WinUsbComm((int)MellaRa.DeviceID.EPOCH4PLUS_PRODUCT_ID, 300);
             }
             catch
             {
@@ -461,7 +461,7 @@ namespace Hardware
             try
             {
                 m_eCommType = MellaRa.DeviceCommType.USB;
-                deviceCommPointer = new WinUsbComm(104, 300);
+                deviceCommPointer = new WinUsbComm((int)MellaRa.DeviceID.DMG2_PRODUCT_ID, 300);
                 deviceCommPointer.CmdTerminator = "\r\n";
 
                 // The indexer is used here instead of Add, so calling this again overwrites
@@ -493,7 +493,7 @@ namespace Hardware
             try
             {
                 m_eCommType = MellaRa.DeviceCommType.USB;
-                deviceCommPointer = new WinUsbComm(104, 300);
+                deviceCommPointer = new WinUsbComm((int)MellaRa.DeviceID.DMG2_PRODUCT_ID, 300);
             }
             catch
             {
@@ -945,14 +945,14 @@ namespace Hardware
                             // ActiveSync-linked models get no port settings here. Only ProductID
                             // marks the link.
                             deviceCommPointer = new ActiveSyncComm(nDeviceType);
-                            deviceCommPointer.ProductID = 115;//Ethernet
+                            deviceCommPointer.ProductID = (long)MellaRa.DeviceID.EPOCHXT_PRODUCT_ID;//Ethernet
                             m_eCommType = MellaRa.DeviceCommType.ASYNC;
                             break;
                         case MellaRa.DeviceType.device_epochAFD_PA:
                         case MellaRa.DeviceType.device_epoch1000:
                         case MellaRa.DeviceType.device_epoch1000i:
                             deviceCommPointer = new ActiveSyncComm(nDeviceType);
-                            deviceCommPointer.ProductID = 128;
+                            deviceCommPointer.ProductID = (long)MellaRa.DeviceID.EPOCH1000_PRODUCT_ID;
                             m_eCommType = MellaRa.DeviceCommType.ASYNC;
                             break;
                         // Default to serial com port...

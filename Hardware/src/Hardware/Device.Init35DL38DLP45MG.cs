@@ -465,7 +465,7 @@ namespace Hardware
 			{
 				m_eCommType = DeviceCommType.USB;
 				m_DefaultBaudRate = 9600;
-				deviceCommPointer = new WinUsbComm (133, 300);
+				deviceCommPointer = new WinUsbComm ((int)MellaRa.DeviceID.D38DLP_PRODUCT_ID, 300);
 				deviceCommPointer.CmdTerminator = "\r\n";
 				m_hashtableDeviceCapability["Screen Capture"] = DeviceTools.DevTools_ScreenCapture;
 				m_hashtableDeviceCapability["Update Transducer Table"] = DeviceTools.DevTools_UpdateTransducerTable;
@@ -487,7 +487,7 @@ namespace Hardware
 			{
 				m_eCommType = DeviceCommType.USB;
 				m_DefaultBaudRate = 9600;
-				deviceCommPointer = new WinUsbComm (133, 300);
+				deviceCommPointer = new WinUsbComm ((int)MellaRa.DeviceID.D38DLP_PRODUCT_ID, 300);
 			}
 			catch
 			{
@@ -793,7 +793,7 @@ namespace Hardware
 			{
 				m_eCommType = DeviceCommType.USB;
 				m_DefaultBaudRate = 9600;
-				deviceCommPointer = new WinUsbComm (134, 300);
+				deviceCommPointer = new WinUsbComm ((int)MellaRa.DeviceID.D45MG_PRODUCT_ID, 300);
 				deviceCommPointer.CmdTerminator = "\r\n";
 				m_hashtableDeviceCapability["Screen Capture"] = DeviceTools.DevTools_ScreenCapture;
 				m_hashtableDeviceCapability["Update Transducer Table"] = DeviceTools.DevTools_UpdateTransducerTable;
@@ -815,7 +815,7 @@ namespace Hardware
 			{
 				m_eCommType = DeviceCommType.USB;
 				m_DefaultBaudRate = 9600;
-				deviceCommPointer = new WinUsbComm (134, 300);
+				deviceCommPointer = new WinUsbComm ((int)MellaRa.DeviceID.D45MG_PRODUCT_ID, 300);
 			}
 			catch
 			{
@@ -1044,7 +1044,7 @@ namespace Hardware
 			{
 				m_eCommType = DeviceCommType.USB;
 				m_DefaultBaudRate = 9600;
-				deviceCommPointer = new WinUsbComm (106, 300);
+				deviceCommPointer = new WinUsbComm ((int)MellaRa.DeviceID.EPOCHLT_PRODUCT_ID, 300);
 			}
 			catch
 			{

@@ -637,7 +637,7 @@ namespace Hardware
 				nCount = 0;
 				Regex regex;
 				regex = new Regex("\r\n");
-				char strStartChar = (char)0x0002;
+				char strStartChar = ObtaLio.CPacketCheckSum.STX;
 				int nStartIndex = strRead.IndexOf(strStartChar);
 				if (nStartIndex > -1)
 				{
@@ -775,7 +775,7 @@ namespace Hardware
 				Regex regex;
 				regex = new Regex("\r\n");
 
-				char strStartChar = (char)0x0002;
+				char strStartChar = ObtaLio.CPacketCheckSum.STX;
 				int nStartIndex = strRead.IndexOf(strStartChar);
 				if (nStartIndex > -1)
 				{

@@ -1196,8 +1196,8 @@ namespace Hardware
 			}
 			
 			bool bRet = true;
-			Char cFID = (char)0x02;
-			Char cFDT = (char)0x03;
+			Char cFID = CPacketCheckSum.STX;
+			Char cFDT = CPacketCheckSum.ETX;
 			long nCheckSum = 0;
 			string strEnd = "OK";
 
@@ -1238,7 +1238,7 @@ namespace Hardware
 				strSend = strSend + strMODEL + "\r\n";
 				// The checksum is masked to its low 13 bits (0..8191) and printed as four digits,
 				// e.g. a sum of 9000 gives 9000 & 0x1FFF = 808, sent as "EOB0808".
-				long nAnswer = nCheckSum & 0x1FFF;
+				long nAnswer = nCheckSum & CPacketCheckSum.LOW_13_BIT;
 				strMODEL = "EOB" + nAnswer.ToString("0000");
 				strMODEL = strMODEL.PadRight(40);
 

@@ -1061,7 +1061,7 @@ namespace Hardware
                 m_eCommType = DeviceCommType.USB;
 
                 m_DefaultBaudRate = 9600;
-                deviceCommPointer = new WinUsbComm(108, 300);
+                deviceCommPointer = new WinUsbComm((int)MellaRa.DeviceID.D35DL_PRODUCT_ID, 300);
                 deviceCommPointer.CmdTerminator = "\r\n";
 
                 m_hashtableDeviceCapability["Upgrade Device Software"] = DeviceTools.DevTools_MG2UpgradeDeviceSoftware;
@@ -1095,7 +1095,7 @@ namespace Hardware
             {
                 m_eCommType = DeviceCommType.USB;
                 m_DefaultBaudRate = 9600;
-                deviceCommPointer = new WinUsbComm(108, 300);
+                deviceCommPointer = new WinUsbComm((int)MellaRa.DeviceID.D35DL_PRODUCT_ID, 300);
             }
             catch
             {
