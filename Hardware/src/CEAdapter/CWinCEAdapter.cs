@@ -3376,8 +3376,7 @@ namespace CEAdapter
             // A null scalar gives 0 readings; GetDeviceDirectory relies on this for surveys that
             // have no readings.
             object obj = m_DataloggerAdapter.SelectCommand.ExecuteScalar();
-            int iRow = obj != null ? Convert.ToInt32(obj) : 0;
-            return iRow;
+            return obj != null ? Convert.ToInt32(obj) : 0;
         }
 
         public bool DeleteReadings(string strSurvey)

@@ -405,9 +405,7 @@ namespace Hardware
 
 			deviceCommPointer.Clear();
 
-			CGageVersionInfo newCGageVersionInfo = new CGageVersionInfo(m_deviceType, strDeviceVersionInformation);
-
-			return newCGageVersionInfo;
+			return new CGageVersionInfo(m_deviceType, strDeviceVersionInformation);
 		}
 
 		private string ReadEpochModel()
@@ -970,8 +968,7 @@ namespace Hardware
 				ref nSize,
 				ref nFileHandle);
 
-			EP4FileInfo oSyncInfo = new EP4FileInfo(strFilename, nFileHandle, strAccessTime, strCreateTime, strWriteTime);
-			return oSyncInfo;
+			return new EP4FileInfo(strFilename, nFileHandle, strAccessTime, strCreateTime, strWriteTime);
 		}
 
 		/// <summary>

@@ -700,8 +700,7 @@ namespace Hardware
         /// </summary>
         private bool WriteXTDGSProbe(Hashtable ht)
         {
-            bool baRetValue = true;
-            return baRetValue;
+            return true;
         }
 
         /// <summary>

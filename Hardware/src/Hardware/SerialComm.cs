@@ -628,8 +628,7 @@ namespace Hardware
                 strMessage = strMessage + " Line: ";
                 strMessage = strMessage + ex.Source;
                 // On any exception a single zero byte is returned instead of throwing.
-                byte[] temp = new byte[1];
-                return temp;
+                return new byte[1];
             }
         }
 

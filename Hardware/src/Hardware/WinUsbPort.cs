@@ -70,8 +70,7 @@ namespace Hardware
 			{
 				isUsbPortOpen = false;
 			}
-			bool bRet = isUsbPortOpen;
-			return bRet;
+			return isUsbPortOpen;
 		}
 
 		public void SetTimeout(int timeOut)

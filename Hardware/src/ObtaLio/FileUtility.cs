@@ -146,8 +146,7 @@ namespace ObtaLio
         {
             string strFolder = FileUtility.GetCommonApplicationDataFolder();
             // Example: a device named "device_X" gives "X.tmp" in the shared folder.
-            string strDb = Path.Combine(strFolder, eDevice.ToString().Replace("device_", "") + ".tmp");
-            return strDb;
+            return Path.Combine(strFolder, eDevice.ToString().Replace("device_", "") + ".tmp");
         }
 	}//End of FileUtility
 }//End of namespace

@@ -58,8 +58,7 @@ namespace ObtaLio
             Regex notWholePattern = new Regex("[^0-9]");
 
             // Empty text is rejected explicitly. "0" and leading zeros pass.
-            bool bRet = ((strNumber != "") ? !(notWholePattern.IsMatch(strNumber)) : false);
-            return bRet;
+            return ((strNumber != "") ? !(notWholePattern.IsMatch(strNumber)) : false);
         } // IsWholeNumber
 
         #endregion		// IsWholeNumber

@@ -1145,8 +1145,7 @@ namespace LormeFen
                 // A null resolver stops the reader from fetching external resources named in the
                 // text.
                 reader.XmlResolver = null;
-                Remoting.cMethod m = (Remoting.cMethod)auth_serializer.Deserialize(reader);
-                return m;
+                return (Remoting.cMethod)auth_serializer.Deserialize(reader);
             }
             else
             {
@@ -1158,9 +1157,7 @@ namespace LormeFen
 
                 XmlTextWriter write_MemoryStream = new XmlTextWriter(memStream, System.Text.Encoding.UTF8);
 
-                Remoting.cMethod m = (Remoting.cMethod)auth_serializer.Deserialize(memStream);
-
-                return m;
+                return (Remoting.cMethod)auth_serializer.Deserialize(memStream);
             }
         }
 
@@ -1168,16 +1165,13 @@ namespace LormeFen
         {
 
             UTF8Encoding encoding = new UTF8Encoding();
-            string constructedString = encoding.GetString(characters, 0, characters.Length);
-
-            return constructedString;
+            return encoding.GetString(characters, 0, characters.Length);
         }
 
         private byte[] StringToUTF8ByteArray(string pXmlString)
         {
             UTF8Encoding encoding = new UTF8Encoding();
-            byte[] byteArray = encoding.GetBytes(pXmlString);
-            return byteArray;
+            return encoding.GetBytes(pXmlString);
         }
 
         /// <summary>
