@@ -27,14 +27,14 @@ namespace Hardware
         /// </summary>
         /// <returns>Returns the buffer contents</returns>
         [System.Runtime.InteropServices.DispId(3)]
-        byte[] RxByteBuffer();		//keep
+        byte[] RxByteBuffer();
 
         /// <summary>
         /// updates the active buffer with all values commaseperated values with no terminator char '\r'
         /// </summary>
         /// <returns>Returns contents of the buffer</returns>
         [System.Runtime.InteropServices.DispId(4)]
-        string RecieveBuffer();		//keep
+        string RecieveBuffer();
 
         // Write Data String To The PC Serial Port
         /// <summary>
@@ -42,7 +42,7 @@ namespace Hardware
         /// </summary>
         /// <param name="str"></param>
         [System.Runtime.InteropServices.DispId(5)]
-        bool Send(string str);						//keep
+        bool Send(string str);
 
         //Update the Connected device property in a device comm class
         /// <summary>
@@ -50,7 +50,7 @@ namespace Hardware
         /// </summary>
         /// <param name="value"></param>
         [System.Runtime.InteropServices.DispId(6)]
-        long ProductID				//keep
+        long ProductID
         {
             // Write-only property. Implementations receive the product id, but callers cannot read
             // it back.
@@ -66,7 +66,7 @@ namespace Hardware
 
         // property to return Rx data string from the PC serial port buffer
         [System.Runtime.InteropServices.DispId(8)]
-        string ReceivedData//keep
+        string ReceivedData
         {
             get; set;
         }
