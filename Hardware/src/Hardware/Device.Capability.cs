@@ -403,7 +403,7 @@ namespace Hardware
 			string strRet = "";
 			if ( MellaRa.DeviceProperty.IsEpoch4FlawDetector( m_deviceType ) )
 			{
-				strRet = GetEPLanaguge();
+				strRet = GetEPLanguage();
 			}
 
 			return strRet;
@@ -413,7 +413,7 @@ namespace Hardware
 		/// tag before reading the buffer. If the port is closed, "" is returned without sending
 		/// anything.
 		/// </summary>
-		private string GetEPLanaguge()
+		private string GetEPLanguage()
 		{
 			string strRet = "";
 			string strLanguageTag = "\r\n";

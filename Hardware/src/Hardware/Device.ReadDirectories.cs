@@ -75,13 +75,13 @@ namespace Hardware
 					try
 					{
 						nCount++;
-						string strFilenaem = oSplit[i].Substring(nIndex + 3, 16);
+						string strFilename = oSplit[i].Substring(nIndex + 3, 16);
 						string strWritetime = oSplit[i].Substring(nIndex + 19, 6);
 						string strLang = oSplit[i].Substring(nIndex + 25, 2);
 						string strCountry = oSplit[i].Substring(nIndex + 27, 2);
 						string strSystem = oSplit[i].Substring(nIndex + 29, 1);
 
-						CGageLanguageInfo oGLangInfo = new CGageLanguageInfo(strFilenaem, strWritetime, strLang, strCountry, strSystem);
+						CGageLanguageInfo oGLangInfo = new CGageLanguageInfo(strFilename, strWritetime, strLang, strCountry, strSystem);
 						CustomLangInfoCol.Add(oGLangInfo);
 					}
 					catch (System.Exception ex)

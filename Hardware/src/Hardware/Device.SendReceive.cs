@@ -839,10 +839,10 @@ namespace Hardware
 			// "Failed" is returned when nothing arrives, so callers cannot tell that text from an
 			// instrument reply of the same word.
 			string response = "Failed";
-			string strRespose = deviceCommPointer.RxBuffer();
+			string strResponse = deviceCommPointer.RxBuffer();
 
-			if( strRespose.Length > 0 )
-				 response = strRespose;
+			if( strResponse.Length > 0 )
+				 response = strResponse;
 
 			return response;
 		}
@@ -851,10 +851,10 @@ namespace Hardware
 		{
 			deviceCommPointer.m_strEndRec = strTerm;
 			string response = "Failed";
-			string strRespose = deviceCommPointer.RxBuffer(0);
+			string strResponse = deviceCommPointer.RxBuffer(0);
 
-			if( strRespose.Length > 0 )
-				 response = strRespose;
+			if( strResponse.Length > 0 )
+				 response = strResponse;
 
 			return response;
 		}

@@ -284,10 +284,10 @@ namespace Hardware
             int iIncSecondBy,
             int iPatternType)
         {
-            int iCustomPoints, iElebationPoints;
+            int iCustomPoints, iElevationPoints;
 
             iCustomPoints = CustomPoints.Length;
-            iElebationPoints = CustomElevations.Length;
+            iElevationPoints = CustomElevations.Length;
 
             // All checks run before the StreamWriter is created, so rejected input leaves no file
             // behind.
@@ -320,7 +320,7 @@ namespace Hardware
                 MessageBox.Show("Number of Custom Points cannot greater than 1000.");
                 return false;
             }
-            if (iElebationPoints >= 1000)
+            if (iElevationPoints >= 1000)
             {
                 MessageBox.Show("Number of Elebations cannot greater than 1000.");
                 return false;
@@ -340,7 +340,7 @@ namespace Hardware
                     return false;
                 }
             }
-            for (int i = 0; i < iElebationPoints; i++)
+            for (int i = 0; i < iElevationPoints; i++)
             {
                 if (CustomElevations[i].Length > 20)
                 {
@@ -538,15 +538,15 @@ namespace Hardware
             // An unknown pattern type produces six blanks.
             strPatternType = strPatternType.PadRight(6);
 
-            string strCustomPoints, strElebationPoints;
+            string strCustomPoints, strElevationPoints;
             strCustomPoints = iCustomPoints.ToString().PadRight(3);
-            strElebationPoints = iElebationPoints.ToString().PadRight(3);
+            strElevationPoints = iElevationPoints.ToString().PadRight(3);
 
             // Field layout after "EI0": points(3), elevations(3), first increment(3), second
             // increment(3), pattern(6), axial point(3), axial dir(3).
             strBuffer = "EI0";
             strBuffer += strCustomPoints;
-            strBuffer += strElebationPoints;
+            strBuffer += strElevationPoints;
             strBuffer += strIncFirstBy;
             strBuffer += strIncSecondBy;
             strBuffer += strPatternType;
@@ -566,7 +566,7 @@ namespace Hardware
                 sw.WriteLine(strBuffer);
             }
 
-            for (int i = 0; i < iElebationPoints; i++)
+            for (int i = 0; i < iElevationPoints; i++)
             {
                 strBuffer = "EPO";
                 strBuffer += CustomElevations[i];

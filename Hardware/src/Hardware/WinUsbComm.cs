@@ -398,8 +398,8 @@ namespace Hardware
 		#region CommReceiving
 		public override string RecieveBuffer()
 		{
-			int legth = 0;
-			byte[] bData = winUsbPort.GetCharUsbData(ref legth);
+			int length = 0;
+			byte[] bData = winUsbPort.GetCharUsbData(ref length);
 			if( bData != null )
 			{
 				// The text is decoded as UTF-8 on each chunk, so a multibyte character split
